@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using System.Linq;
+using SimpleJSON;
+using UnityEngine;
+
+namespace StageUI
+{
+    /// <summary>
+    /// Team ladder filled from a JSON page with "red" and "blu" arrays; a single static instance is
+    /// exposed through inst.
+    /// </summary>
+    public class LadderCrownPanel : GModel
+    {
+        private List<CRow> rows = new List<CRow>();
+
+        public static LadderCrownPanel inst;
+
+        [SerializeField] private LadderPlayerRow playerRowPrefab;
+
+        void Awake()
+        {
+            // The last Awake wins, so only one ladder should exist in a scene.
+            inst = this;
+
+            // Rows placed in the editor are removed, so only rows built at runtime appear.
+            foreach (Transform rowWidget in transform)
+            {
+                Destroy(rowWidget.gameObject);
+            }
+            gameObject.SetActive(false);
+        }
+
+        public void ParsePage(string jdata)
+        {
+            gameObject.SetActive(true);
+            var _page = JSON.Parse(jdata);
+            // Each row is a positional array: guid, name, frags, then a flag where 0 marks the
+            // player as killed.
+            foreach (JSONNode rowData in _page["red"].Values)
+            {
+                UpdateRow(
+                    guid: rowData[0].AsInt,
+                    name: rowData[1],
+                    team: eTeam.RED,
+                    frags: rowData[2].AsInt,
+                    killed: rowData[3].AsInt == 0);
+            }
+
+            foreach (JSONNode rowData in _page["blu"].Values)
+            {
+                UpdateRow(
+                    guid: rowData[0].AsInt,
+                    name: rowData[1],
+                    team: eTeam.BLUE,
+                    frags: rowData[2].AsInt,
+                    killed: rowData[3].AsInt == 0);
+            }
+
+            // The ladder is rebuilt once after both teams are read rather than after every row.
+            OnRebuildLadder();
+        }
+
+        private void UpdateRow(int guid, string name, eTeam team, int frags, bool killed)
+        {
+
+        }
+
+        private void OnRebuildLadder()
+        {
+            var index = 0;
+            // GroupBy keeps the order of first appearance, so each team's rows sit together in the
+            // hierarchy.
+            var lex = rows.OrderBy(x => x, new RowComparer()).GroupBy(x => x.team);
+            foreach (var k in lex)
+            {
+                foreach (var ck in k)
+                {
+                    // The sibling index counts across both teams, so the first team occupies
+                    // indices 0..n-1 and the second continues from n.
+                    ck.uiWidget.transform.SetSiblingIndex(index++);
+                    ck.uiWidget.VisibleCrownIco(ck.hasCrown);
+                    ck.uiWidget.VisibleDieIco(ck.killed);
+                    // The text shown is the frag count, formatted as a string; the owner flag
+                    // selects the lighter self-player background.
+                    ck.uiWidget.SetPlayerName(string.Format("{0}", ck.frags), ck.owner);
+                    ck.uiWidget.SetTeamColor(ck.team);
+                }
+
+            }
+        }
+
+        private class CRow
+        {
+            public string visName;
+            public LadderPlayerRow uiWidget;
+            public int frags;
+            public bool hasCrown;
+            public bool owner;
+            public bool killed;
+            public eTeam team;
+            public int guid;
+        }
+
+        private class RowComparer : IComparer<CRow>
+        {
+            /// <summary>
+            /// Returns 0 for the same team and 1 otherwise, even when the arguments are swapped.
+            /// </summary>
+            public int Compare(CRow x, CRow y)
+            {
+                if (x.team == y.team)
+                    return 0;
+                return 1;
+            }
+        }
+
+    }
+}

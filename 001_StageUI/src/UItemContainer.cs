@@ -1,0 +1,38 @@
+using UnityEngine;
+
+public class UItemContainer : CEntity { // ItemContainer
+    [SerializeField] private Transform _devMarker;
+    public ItemContainerData ds = new ItemContainerData();
+
+    public override EntityData dto { get { return ds; } }
+
+    public ItemProto ItemEntry { get; private set; }
+
+    private void Awake() {
+        AddFieldListener(eItemContainerFields.PositionX, this, () => { _Transform(); });
+        AddFieldListener(eItemContainerFields.PositionY, this, () => { _Transform(); });
+        AddFieldListener(eItemContainerFields.PositionZ, this, () => { _Transform(); });
+        AddFieldListener(eItemContainerFields.DirFacingPitch, this, () => { _Transform(); });
+        
+        gameObject.SetActive(false);
+    }
+
+	public override void EntityStart() {
+        base.EntityStart();
+
+        _Transform();
+
+        ItemEntry = dbc.GetItem(EntryId);
+
+        Transform item = Instantiate(Resources.Load<Transform>(ItemEntry.Prefab), transform);
+        var lt = item.transform;
+        lt.SetParent(transform, false);
+
+        gameObject.SetActive(true);
+    }
+
+    private void _Transform() {
+        transform.position = new Vector3(ds.PositionX, ds.PositionY, ds.PositionZ);
+        _devMarker.rotation = Quaternion.FromToRotation(Vector3.forward, Vector3.up);
+    }
+}

@@ -1,0 +1,89 @@
+public enum eItemAttributes
+{
+    CANTBE_DROP = 0
+}
+
+public enum eItemClass
+{
+    NONE,
+
+    CONSUMABLE,
+    CONTAINER,
+    WEAPON,
+    ARMOR,
+    REAGENT,
+    PROJECTILE
+}
+
+public enum eItemSpellTrigger
+{
+    ON_EQUIP,
+    ON_USE,
+    ON_HIT
+}
+
+public enum eItemSubclass
+{
+    NONE,
+
+    CONTAINER_SACK,
+    CONTAINER_SOLID,
+    CONTAINER_NON_SOLID,
+    CONTAINER_ALL,
+
+    REAGENT_LIQUID,
+    REAGENT_LOOSE,
+    REAGENT_SOLID,
+    REAGENT_FUEL,
+    REAGENT_WATER,
+
+    WEAPON_AXE,
+    WEAPON_BOW,
+    WEAPON_PISTOL,
+    WEAPON_SHOTGUN,
+    WEAPON_SUBMACHINE,
+    WEAPON_RIFLE,
+    WEAPON_SNIPER,
+
+    PROJECTILE_ARROW,
+    PROJECTILE_PISTOL,
+    PROJECTILE_RIFLE,
+    PROJECTILE_SHOTGUN,
+    PROJECTILE_SNIPER,
+    PROJECTILE_ENERGY,
+    PROJECTILE_GRENADE,
+    PROJECTILE_ROCKET,
+
+    CONSUME_FOOD,
+    CONSUME_POTION,
+    CONSUME_WATER,
+    CONSUME_FUEL,
+    CONSUME_BANDAGE
+}
+
+/// <summary>
+/// Item fields continue after the two entity fields, so PLAYER_OWNER_GUID is slot 2 and _END is 14.
+/// </summary>
+public enum eItemFields
+{
+    _BEGIN = 2,
+
+    PLAYER_OWNER_GUID = _BEGIN,
+    CONTAINER_GUID,
+    SLOT_INDEX,
+
+    DURABILITY,
+    DURABILITY_MAX,
+    RANGE,
+
+    CHARGE_ENTRY,
+    CHARGE_MAX,
+    CHARGE_AMOUNT,
+
+    STACK_AMOUNT,
+    CONSUME_AMOUNT,
+
+    USE_CAST_TIME,
+
+    _END
+}

@@ -1,0 +1,44 @@
+using System.Globalization;
+
+public class RowParser {
+    public string[] data;
+    public int _ds;
+    public RowParser(string[] data) {
+        this.data = data;
+    }
+    /// <summary>
+    /// Each call uses the next column in order, so reads must follow the column order of the file.
+    /// </summary>
+    public string String() => data[_ds++];
+    public float Float(float defaultVal = 0.0f) {
+        string s = data[_ds++];
+        float result = defaultVal;
+        // If parsing fails, TryParse sets result to 0, so the default value is not kept.
+        float.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out result);
+        // Cuts to two decimals by dropping the rest, not rounding: 1.239 gives 1.23 and -1.239
+        // gives -1.23.
+        result = ((int)(result * 100)) * 0.01f;
+        return result;
+    }
+    public int Int(int defaultVal = 0) {
+        string s = data[_ds++];
+        int result = defaultVal;
+        // As with Float, a failed parse gives 0, not defaultVal.
+        int.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out result);
+        return result;
+    }
+    public bool Bool(bool defaultVal = false) {
+        string s = data[_ds++];
+        bool result = defaultVal;
+        // Any non-empty cell counts as true, including "false" and "0".
+        if (s.Length > 0) result = true;
+        return result;
+    }
+    public T Enum<T>(T defaultVal = default) where T: struct {
+        string s = data[_ds++];
+        T result = defaultVal;
+        // A failed parse sets result to default(T), not defaultVal.
+        System.Enum.TryParse(s, true, out result);
+        return result;
+    }
+}
