@@ -134,7 +134,7 @@ public class DataObject
         if (Id == 0) this.SetGuid(eDataField.GUID, new ObjectGuid(TypeId, GuidGen.Next));
         else this.SetGuid(eDataField.GUID, new ObjectGuid(TypeId, Id));
     }
-    [OnSerialized]
+    [OnSerializing]
     internal void OnSerializedMethod(StreamingContext context)
     {
         OnSerialized();
@@ -142,8 +142,7 @@ public class DataObject
 
     public virtual void OnSerialized()
     {
-        // Runs after writing, so the saved Id is the value from before this save; it takes effect
-        // on the next save.
+        // Runs before writing, so the saved Id is the guid's index.
         Id = Guid.Index;
     }
     public virtual void SerializeField(bool isWrite, int fieldId, netbuf_s nbuf)

@@ -38,7 +38,7 @@ public static class FilesTool
     public static void SaveDB <T>(string fname, T data) where T : class
     {
         UTF8Encoding encodingWithoutBOM = new UTF8Encoding(false);
-        string data_str = JsonConvert.SerializeObject(data, Formatting.Indented);
+        string data_str = JsonConvert.SerializeObject(data, Formatting.Indented, new CustomObjectGUIDConverter());
         File.WriteAllText(BuildPath2Runtime(fname + ".json"), data_str, encodingWithoutBOM);
     }
     /// <summary>
@@ -49,7 +49,7 @@ public static class FilesTool
         UTF8Encoding encodingWithoutBOM = new UTF8Encoding(false);
         var data_str = LoadFileRT(fname + ".json");
         // StringEnumConverter lets enums be read from their names as written in the JSON.
-        return JsonConvert.DeserializeObject<T>(data_str, new JsonConverter [] {new StringEnumConverter()});
+        return JsonConvert.DeserializeObject<T>(data_str, new JsonConverter [] {new StringEnumConverter(), new CustomObjectGUIDConverter()});
     }
 
     public static void SaveJSONStringRT(string fname, string data)

@@ -51,8 +51,7 @@ public class ItemContainerData : EntityData
     public override void OnSerialized()
     {
         base.OnSerialized();
-        // Copies the live slot values into the array after serialization, so the array written to
-        // JSON is the one from the previous save.
+        // Copies the live slot values into the array before it is written to JSON.
         Position[0] = PositionX;
         Position[1] = PositionY;
         Position[2] = PositionZ;

@@ -1,4 +1,3 @@
-using Lift.Common;
 using System.Collections.Generic;
 
 /// <summary>
@@ -48,7 +47,7 @@ public class Player : Unit {
             if (ds.IndexInBagRange(item.ds.SlotNum)) cumBagSlot++;
 
 
-            if (item.itemClass == Config.eItemClass.Container) Bag = item as Bag;
+            if (item.itemClass == eItemClass.CONTAINER) Bag = item as Bag;
         }
         // A player without a saved bag gets a default one in slot 1. Slot 1 is overwritten without
         // checking whether an item already holds it.
@@ -81,12 +80,12 @@ public class Player : Unit {
         UpdateConsumeInfo();
     }
 
-    public List<Item> GetItemList(Config.eItemClass classFilter = Config.eItemClass.None,
-                                  Config.eItemSubclass subclassFilter = Config.eItemSubclass.None) {
+    public List<Item> GetItemList(eItemClass classFilter = eItemClass.NONE,
+                                  eItemSubclass subclassFilter = eItemSubclass.NONE) {
         var list = new List<Item>();
         foreach (var item in _itemList.Values) {
-            if (classFilter == Config.eItemClass.None || classFilter == item.itemClass) {
-                if (subclassFilter == Config.eItemSubclass.None || subclassFilter == item.itemSubclass) {
+            if (classFilter == eItemClass.NONE || classFilter == item.itemClass) {
+                if (subclassFilter == eItemSubclass.NONE || subclassFilter == item.itemSubclass) {
                     list.Add(item);
                 }
             }
@@ -94,11 +93,11 @@ public class Player : Unit {
         return list;
     }
 
-    public Item GetItemFirst(Config.eItemClass classFilter =Config.eItemClass.None, 
-                             Config.eItemSubclass subclassFilter= Config.eItemSubclass.None) {
+    public Item GetItemFirst(eItemClass classFilter =eItemClass.NONE, 
+                             eItemSubclass subclassFilter= eItemSubclass.NONE) {
         foreach (var item in _itemList.Values) { 
-            if (classFilter == Config.eItemClass.None || classFilter == item.itemClass) {
-                if (subclassFilter == Config.eItemSubclass.None || subclassFilter == item.itemSubclass) {
+            if (classFilter == eItemClass.NONE || classFilter == item.itemClass) {
+                if (subclassFilter == eItemSubclass.NONE || subclassFilter == item.itemSubclass) {
                     return item;
                 }
             }
@@ -117,7 +116,7 @@ public class Player : Unit {
             for (var i = 0; i < ds.MaxBagSlot && bagItem == null; i++) {
                 // _swapBagIndex keeps advancing between calls, so repeated swaps cycle through the
                 // bag slots, e.g. with 6 slots the offsets go 0..5 and then wrap to 0.
-                newSlot = ds.Slot2Index(Config.ePlayerField.ItemSlot2) + _swapBagIndex % ds.MaxBagSlot;
+                newSlot = ds.Slot2Index(ePlayerField.SLOT_BAG_START) + _swapBagIndex % ds.MaxBagSlot;
                 _swapBagIndex++;
                 if (_itemList.ContainsKey(newSlot)) {
                     bagItem = _itemList[newSlot];

@@ -1,4 +1,3 @@
-using Lift.Common;
 using Config;
 
 /// <summary>

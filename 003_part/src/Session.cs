@@ -1,0 +1,5 @@
+/// <summary>
+/// The network session a player is bound to.
+/// </summary>
+public class Session {
+}
