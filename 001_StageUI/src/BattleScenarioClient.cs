@@ -1,4 +1,3 @@
-using Lift.Common;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,22 +33,27 @@ public class BattleScenarioClient : IRPCParser
 
     public BattleScenarioClient()
     {
-      handleList[eOpcode.CL_ROOM_HANDSHAKE]         = PlayerInviteHandler;
+      handleList[eOpcode.SV_PLAYER_INVITE]         = PlayerInviteHandler;
 
       // Entity and item-use packets start with a GUID and go to that entity's own handler.
       handleList[eOpcode.ENT_UPDATE_FIELDS]         = TECHandler;
       handleList[eOpcode.ENT_UPDATE_MOVE]           = TECHandler;
       handleList[eOpcode.ENT_UPDATE_TRANSFORM]      = TECHandler;
 																	
-      handleList[eOpcode.INV_ITEM_USE_BEGIN]        = TECHandler;
-      handleList[eOpcode.INV_ITEM_USE_END]          = TECHandler;
-      handleList[eOpcode.INV_ITEM_USE_DO]           = TECHandler;
-      handleList[eOpcode.INV_ITEM_ALT_USE_BEGIN]    = TECHandler;
-      handleList[eOpcode.INV_ITEM_ALT_USE_END]      = TECHandler;
-      handleList[eOpcode.INV_ITEM_RELOAD_BEGIN]     = TECHandler;
-      handleList[eOpcode.INV_ITEM_RELOAD_END]       = TECHandler;
+      handleList[eOpcode.ITEM_ATTACK_BEGIN]        = TECHandler;
+      handleList[eOpcode.ITEM_ATTACK_END]          = TECHandler;
+      handleList[eOpcode.ITEM_MELEE_ATTACK]           = TECHandler;
+      handleList[eOpcode.ITEM_ALTER_START]    = TECHandler;
+      handleList[eOpcode.ITEM_ALTER_END]      = TECHandler;
+      handleList[eOpcode.ITEM_CHARGE_BEGIN]     = TECHandler;
+      handleList[eOpcode.ITEM_CHARGE_END]       = TECHandler;
 
-      handleList[eOpcode.INV_ITEM_SELL_PRICE]      = SellItemPriceHandler;
+      handleList[eOpcode.SMSG_ITEM_SELL_PRICE]      = SellItemPriceHandler;
+
+      handleList[eOpcode.SMSG_ITEM_DROP_BEGIN]      = TECHandler;
+      handleList[eOpcode.NEW_ITEM_SLOT]             = TECHandler;
+      handleList[eOpcode.SMSG_ITEM_INFO]            = TECHandler;
+      handleList[eOpcode.PATH_FIND]                 = PathFind;
 
       handleList[eOpcode.FIRST_CONNECT]       = x => { Player.InstRx.Value.RpcHandler(x); };
     }
@@ -94,7 +98,7 @@ public class BattleScenarioClient : IRPCParser
     }
     void PlayerInviteHandler(NetPacket data)
     {
-      var p = new NetPacket(eOpcode.CL_ROOM_ACCEPT);
+      var p = new NetPacket(eOpcode.CL_PLAYER_SPAWN);
       WorldClient.Inst.Send(p);
     }
     GameEventSystem Eve => BroadCastMsg.Eve;
@@ -111,7 +115,7 @@ public class BattleScenarioClient : IRPCParser
         if (p1.corners.Length > 255)
           throw new Exception("_pathFind> too long path");
 
-        var p = new NetPacket(eOpcode.MISC_PATH_FIND);
+        var p = new NetPacket(eOpcode.PATH_FIND);
         p.addGUID(reqEntGUID);
         p.addByte(p1.corners.Length);
         foreach (var t in p1.corners)

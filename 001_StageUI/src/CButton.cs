@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using BroadCastMsg;
 
 public class CButton : GModel {
     [SerializeField] Image mainImage;

@@ -126,6 +126,8 @@ public class ClientCore : MonoBehaviour
       while (GameClientDll.dll_next_packet(hdr, nbuf.data))
       {
         nbuf.length = hdr[1];
+        nbuf.ResetReader();
+        PacketHandler?.Invoke(hdr[0], nbuf);
       }
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using DG.Tweening;
-using Lift;
 using SimpleJSON;
 using UniRx;
 using UnityEngine;
@@ -202,9 +201,9 @@ public class EntityManager {
       // thats all life
       case eOpcode.ENTITY_CREATE: OnEntityCreate(data); return;
       case eOpcode.ENTITY_DELETE: OnEntityDelete(data); return;
-      case eOpcode.ENTITY_UPDATE: OnEntityUpdate(data); return;
-      case eOpcode.FIXED_UPDATE_END: OnFrameComplete(); return; // тут же ещё и все аллокации oo
-      case eOpcode.DRAW_GIZMOS:
+      case eOpcode.ENTITY_FIELDS_UPDATE: OnEntityUpdate(data); return;
+      case eOpcode.FRAME_COMPLETE: OnFrameComplete(); return; // тут же ещё и все аллокации oo
+      case eOpcode.ENTITY_STREAM:
         OnEntityStream(data);
         return;
     }
@@ -238,9 +237,9 @@ public class LogParser {
   public static Dictionary<HSTC, Action<netbuf_s>> logParser;
   static LogParser() {
     logParser = new Dictionary<HSTC, Action<netbuf_s>>() {
-      { HSTC.CL_CONSOLE_ADD, (buf)=> { Debug.Log(buf.getStr()); } },
-      { HSTC.CL_CONSOLE_ERR, (buf)=> { Debug.LogError(buf.getStr()); } },
-      { HSTC.CL_CONSOLE_WARN, (buf)=> { Debug.LogWarning(buf.getStr()); } },
+      { HSTC.DEBUG_LOG, (buf)=> { Debug.Log(buf.getStr()); } },
+      { HSTC.ERROR_LOG, (buf)=> { Debug.LogError(buf.getStr()); } },
+      { HSTC.WARNING_LOG, (buf)=> { Debug.LogWarning(buf.getStr()); } },
     };
   }
 
@@ -498,6 +497,7 @@ public class StageLcSystem : MonoBehaviour {
     // reach them.
     EntityManager.Inst = new EntityManager(_entityFactory);
     WorldClient.Inst = new WorldClient();
+    FakeSocket.Inst = new FakeSocket();
 
     PreloadTKit.OnceRun();
 
@@ -541,7 +541,7 @@ public static class SFn {
       var s_MissionID = 0;
       s_ServerDLL.StartGame(IP, port, s_MissionID);
     }
-    ClientCore.Inst.OpenConnect(IP, port);
+    ClientCore.Inst.OpenConnect(IP, port, false);
   }
 
   public static void OptDisableShadows() {
@@ -632,6 +632,7 @@ public class StageSystem : GModel {
   }
 
   void _Meta_OnGetPlayer(string msg) {
+    _StartSystems();
   }
 
   void _OnConnect() {
@@ -798,13 +799,6 @@ public class GameEventSystem {
   }
 }
 
-public class CCExeption : Exception {
-  public CCExeption(string msg) : base(msg) {
-    // Logs when constructed, before any handler sees the exception.
-    D.cl(msg);
-  }
-}
-
 public class GModel : MonoBehaviour {
   protected GameEventSystem Eve { get { return BroadCastMsg.Eve; } }
   protected Stage.GameConst gameConst { get { return G.gameConst; } }
@@ -862,7 +856,7 @@ static class CommonExt {
     }
   }
 
-  public static void SetGameLayerRecursive(GameObject _go, int _layer) {
+  public static void SetGameLayerRecursive(this GameObject _go, int _layer) {
     _go.layer = _layer;
     foreach (Transform child in _go.transform) {
       child.gameObject.layer = _layer;

@@ -31,9 +31,9 @@ public class DummyController : MonoBehaviour, IItemController
         _carry = GetComponent<UItem>();
 
         // Any change to charge or stack fields rebuilds the status text.
-        _carry.AddFieldListener(eItemFields.FIELD_CHARGE_AMOUNT, this, BuildMsg);
-        _carry.AddFieldListener(eItemFields.FIELD_CHARGE_MAX, this, BuildMsg);
-        _carry.AddFieldListener(eItemFields.FIELD_STACK_AMOUNT, this, BuildMsg);
+        _carry.AddFieldListener(eItemFields.CHARGE_AMOUNT, this, BuildMsg);
+        _carry.AddFieldListener(eItemFields.CHARGE_MAX, this, BuildMsg);
+        _carry.AddFieldListener(eItemFields.STACK_AMOUNT, this, BuildMsg);
         BuildMsg();
     }
 

@@ -9,7 +9,7 @@ public class EntityFactory : MonoBehaviour, IEntityFactory
     {
         switch (gameTypeID) {
 
-            case eType.Item:
+            case eType.ITEM:
 
                 ItemProto itemProto = dbc.GetItem(entryId);
                 // Instantiating through the container rather than Object.Instantiate lets Zenject
@@ -18,12 +18,12 @@ public class EntityFactory : MonoBehaviour, IEntityFactory
                 var item = _container.InstantiatePrefab(Resources.Load<Transform> (itemProto.Prefab));                
                 return item.GetComponent<CEntity>();
 
-            case eType.Container:
+            case eType.ITEM_CONTAINER:
                 var cont = _container.InstantiatePrefab(Resources.Load<Transform> ("wcontainer"));
                 return cont.GetComponent<CEntity>();
 
-            case eType.Enemy1:
-            case eType.Player1:
+            case eType.UNIT:
+            case eType.PLAYER:
 
                 // Enemy and player tanks share one template; the returned component is UUnit.
                 var tank = _container.InstantiatePrefab(G.gameConst.tankTemplate);

@@ -36,8 +36,8 @@ class GunController : GModel, IItemController
       _carry = gameObject.GetComponent<Items.UItem>();
 
       _carry.AddFieldListener(eItemFields.CHARGE_AMOUNT,       this, ()=>{});
-      _carry.AddFieldListener(eItemFields.CONSUME_TYPE_AMOUNT, this, ()=>{ OnFieldsUpdate(); });
-      _carry.AddFieldListener(eItemFields.CONSUME_ITEM_AMOUNT, this, ()=>{ OnFieldsUpdate(); });
+      _carry.AddFieldListener(eItemFields.CONSUME_AMOUNT, this, ()=>{ OnFieldsUpdate(); });
+      _carry.AddFieldListener(eItemFields.CONSUME_AMOUNT, this, ()=>{ OnFieldsUpdate(); });
 
       // Subscribed before the first forced notify below, so the initial DEFAULT state reaches the
       // HUD.
@@ -96,11 +96,11 @@ class GunController : GModel, IItemController
     }
     void _sendStopFire()
     {
-      var p = new NetPacket(eOpcode.INV_ITEM_USE_END);
+      var p = new NetPacket(eOpcode.ITEM_ATTACK_END);
         p.addGUID(_Guid);
         // Reports the rounds left after the burst, e.g. 30 loaded and 7 fired sends 23.
         p.addShort(_chargeAmount);
-        WorldClient.Inst.Send(p, true, eSendMode.ANY);
+        WorldClient.Inst.Send(p, true, eSendMode.SERVER_AND_LOOPBACK);
 
       _currState = _stateIdle;
     }
@@ -113,9 +113,9 @@ class GunController : GModel, IItemController
 
       if (_chargeAmount > 0)
       {
-        var p = new NetPacket(eOpcode.INV_ITEM_USE_BEGIN);
+        var p = new NetPacket(eOpcode.ITEM_ATTACK_BEGIN);
         p.addGUID(_Guid);
-        WorldClient.Inst.Send(p, true, eSendMode.ANY);
+        WorldClient.Inst.Send(p, true, eSendMode.SERVER_AND_LOOPBACK);
         _currState = _stateFire;
       }
       else
@@ -145,9 +145,9 @@ class GunController : GModel, IItemController
       _currState = _stateReloading;
       OnStateChange.SetValueAndForceNotify(eItemLifeEvent.CHARGE_BEGIN);
 
-      var p = new NetPacket(eOpcode.INV_ITEM_RELOAD_BEGIN);
+      var p = new NetPacket(eOpcode.ITEM_CHARGE_BEGIN);
       p.addGUID(_Guid);
-      WorldClient.Inst.Send(p, true, eSendMode.ANY);
+      WorldClient.Inst.Send(p, true, eSendMode.SERVER_AND_LOOPBACK);
     }
     /// <summary>
     /// Loads one round per tick: the first after _tmReload, later ones every _tmFire. Pressing fire
@@ -170,11 +170,11 @@ class GunController : GModel, IItemController
     }
     void _sendReloadComplete()
     {
-      var p = new NetPacket(eOpcode.INV_ITEM_RELOAD_END);
+      var p = new NetPacket(eOpcode.ITEM_CHARGE_END);
       p.addGUID(_Guid);
       // Written as a byte, so the rounds loaded in one reload must fit 0 to 255.
       p.addByte(_currChargedCount);
-      WorldClient.Inst.Send(p, true, eSendMode.ANY);
+      WorldClient.Inst.Send(p, true, eSendMode.SERVER_AND_LOOPBACK);
 
       _currState = _stateIdle;
       OnStateChange.SetValueAndForceNotify(eItemLifeEvent.CHARGE_COMPLETE);

@@ -121,7 +121,7 @@ public class HudBeltItemSlots : GModel
 
 
         // MISC
-        BattleScenarioClient.Inst.handleList[eOpcode.SC_PLAYERSPAWN_ITEM] = data =>
+        BattleScenarioClient.Inst.handleList[eOpcode.SMSG_ITEM_LOG_PICKUP] = data =>
         {
             int tid = data.getInt();
             int sc = data.getInt();
@@ -130,7 +130,7 @@ public class HudBeltItemSlots : GModel
             BuildPickupLog($"Store: <b> {dbc.GetItem(tid).ID} x{sc}</b>");
         };
 
-        BattleScenarioClient.Inst.handleList[eOpcode.SC_ITEM_STACK] = data =>
+        BattleScenarioClient.Inst.handleList[eOpcode.SMSG_ITEM_LOG_STACKED] = data =>
         {
             int tid = data.getInt();
             int sc = data.getInt();
@@ -138,7 +138,7 @@ public class HudBeltItemSlots : GModel
             BuildPickupLog($"Stack: <b> {dbc.GetItem(tid).ID} x{sc}</b>");
         };
 
-        BattleScenarioClient.Inst.handleList[eOpcode.SC_ITEM_UNSTACK] = data =>
+        BattleScenarioClient.Inst.handleList[eOpcode.SMSG_ITEM_LOG_DROP] = data =>
         {
             int tid = data.getInt();
             int sc = data.getInt();
@@ -177,7 +177,7 @@ public class HudBeltItemSlots : GModel
         if (player.ds.IndexInBeltRange(itemPos))
         {
             // Activate Item:
-            NetPacket sp = new NetPacket(eOpcode.CS_ITEM_ACTIVATE);
+            NetPacket sp = new NetPacket(eOpcode.CL_SELECT_SLOT);
             // Clicking the already active slot sends 0, which deactivates it instead of
             // reselecting.
             sp.addByte(player.ds.ActiveSlot == itemPos ? 0 : itemPos);

@@ -30,7 +30,7 @@ public class ItemDropHelper : GModel
       // Only the owning player reports the landing point, so one DROP_COMPLETE is sent per drop.
       if (Player.ServerGuid == _item.ds.PlayerOwner)
       { 
-        var pkt = new NetPacket(eOpcode.INV_ITEM_DROP_COMPLETE);
+        var pkt = new NetPacket(eOpcode.CMSG_ITEM_ON_FLOOR);
         pkt.addGUID(_item.Guid);
         pkt.WriteVector(transform.position); 
         WorldClient.Inst.Send(pkt);
@@ -40,11 +40,11 @@ public class ItemDropHelper : GModel
       {
         // The container entity shares the item's index; once it starts, it takes this rotation and
         // this object is removed.
-        var entryId = new ObjectGuid(eType.ITEMCONTAINER, _item.Guid.Index);
+        var entryId = new ObjectGuid(eType.ITEM_CONTAINER, _item.Guid.Index);
         if (x.Guid == entryId)
         {
           x.transform.rotation = transform.rotation;
-          x.FieldChangedFire(eItemContainerFields.COORD_X);
+          x.FieldChangedFire(eItemContainerFields.POSITION);
           Destroy(gameObject);
         }
       });    

@@ -3,7 +3,7 @@ using UniRx;
 /// <summary>
 /// Placeholder controller that ignores every signal and only exposes a state property.
 /// </summary>
-public class ItemDummyController : IItemController
+public partial class ItemDummyController : IItemController
 {
     public ReactiveProperty<eItemLifeEvent> OnStateChange { get; } = new ReactiveProperty<eItemLifeEvent>();
 }

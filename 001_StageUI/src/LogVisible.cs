@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using BroadCastMsg;
+using static BroadCastMsg;
 
 public class LogVisible : MonoBehaviour {
     private bool dlog_vis = false;

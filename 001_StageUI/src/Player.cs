@@ -1,5 +1,4 @@
 using TMPro;
-using UIAnimator;
 using UniRx;
 using UnityEngine;
 

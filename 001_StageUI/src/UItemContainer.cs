@@ -9,10 +9,10 @@ public class UItemContainer : CEntity { // ItemContainer
     public ItemProto ItemEntry { get; private set; }
 
     private void Awake() {
-        AddFieldListener(eItemContainerFields.PositionX, this, () => { _Transform(); });
-        AddFieldListener(eItemContainerFields.PositionY, this, () => { _Transform(); });
-        AddFieldListener(eItemContainerFields.PositionZ, this, () => { _Transform(); });
-        AddFieldListener(eItemContainerFields.DirFacingPitch, this, () => { _Transform(); });
+        AddFieldListener(eItemContainerFields.POSITION, this, () => { _Transform(); });
+        AddFieldListener(eItemContainerFields.POSITION_Y, this, () => { _Transform(); });
+        AddFieldListener(eItemContainerFields.POSITION_Z, this, () => { _Transform(); });
+        AddFieldListener(eItemContainerFields.ORIENT, this, () => { _Transform(); });
         
         gameObject.SetActive(false);
     }

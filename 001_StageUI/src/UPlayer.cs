@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using Common.Extension;
 using Config;
 using Items;
-using UIAnimator;
 using UniRx;
 using UnityEngine;
 
@@ -61,7 +59,7 @@ public class UPlayer : UUnit {
 
         // One listener per slot field; the active slot is skipped because the MAIN_HAND listener
         // fills it.
-        for (ePlayerField fieldKey = ePlayerField.ST0_ITEM3; fieldKey < ePlayerField.BLLST_020; fieldKey++) {
+        for (ePlayerField fieldKey = ePlayerField.SLOT_FIRST; fieldKey < ePlayerField.COIN_AMOUNT; fieldKey++) {
             var  slotIndex = ds.Slot2Index(fieldKey);
             this.AddFieldListener(fieldKey, this,
                 ()  => {
@@ -72,7 +70,7 @@ public class UPlayer : UUnit {
                     // An occupied slot asks the server for item details, answered by DS_ITEM_INFO
                     // in RpcHandler.
                     if (itemGuid) {
-                        var snd = new NetPacket(eOpcode.DS_GET_ITEM);
+                        var snd = new NetPacket(eOpcode.CMSG_ITEM_INFO);
                         snd.addGUID(itemGuid);
                         WorldClient.Inst.Send(snd);
                     }
@@ -104,7 +102,7 @@ public class UPlayer : UUnit {
             MainHandRx.Value = newMainhand;
         });
         
-        this.AddFieldListener(ePlayerField.BELT_SIZE, this, (() => {
+        this.AddFieldListener(ePlayerField.MAX_BELT_SLOT, this, (() => {
             MaxBeltSlotRx.Value = ds.MaxBeltSlot;
         }));
     }
@@ -145,7 +143,7 @@ public class UPlayer : UUnit {
 
     public override void RpcHandler(NetPacket data) {
         switch (data.cmd) {
-            case eOpcode.ITEM_DROP: {
+            case eOpcode.SMSG_ITEM_DROP_BEGIN: {
                 var signalObject = data.getGUID();
                 // The byte is passed on as the item entry id.
                 var itemIndex = data.getByte();
@@ -158,7 +156,7 @@ public class UPlayer : UUnit {
             }
             break;
             
-            case eOpcode.DS_ITEM_INFO: {
+            case eOpcode.SMSG_ITEM_INFO: {
                 var itemGuid = data.getGUID();
                 var itemEntryId = data.getByte();
                 var itemStack = data.getUShort();

@@ -5,7 +5,7 @@ using UniRx;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
-public class ItemDummyController : IItemController {
+public partial class ItemDummyController : IItemController {
     public void SignalFire(bool isActive) {
         
     }

@@ -15,17 +15,17 @@ public class WorldClient
     /// <summary>
     /// SYS_LOG_MSG is never sent. ANY sends to the server and also runs the packet locally at once.
     /// </summary>
-    public void Send(NetPacket data, bool isReliable = true, eSendMode sendMode = eSendMode.TO_SERVER)
+    public void Send(NetPacket data, bool isReliable = true, eSendMode sendMode = eSendMode.SERVER)
     {
       if (data.cmd == eOpcode.SYS_LOG_MSG)
         return;
 
-      if (sendMode == eSendMode.TO_SERVER)
+      if (sendMode == eSendMode.SERVER)
         FakeSocket.Inst.Send2Server(data);
-      else if (sendMode == eSendMode.LOCAL_SERVER)
+      else if (sendMode == eSendMode.LOOPBACK)
         BattleScenarioClient.Inst.Parse(data);
 
-      if (sendMode == eSendMode.ANY)
+      if (sendMode == eSendMode.SERVER_AND_LOOPBACK)
       {
         FakeSocket.Inst.Send2Server(data);
         BattleScenarioClient.Inst.Parse(data);
@@ -59,9 +59,9 @@ public class WorldClient
 
         // Opcodes below SYS_TICK go straight to the entity manager; higher ones wait for the next
         // tick.
-        if (p.cmd < eOpcode.SYS_TICK)
+        if (p.cmd < eOpcode.FRAME_COMPLETE)
           EntityManager.Inst.PacketHandler(p);
-        else if (p.cmd == eOpcode.SYS_TICK)
+        else if (p.cmd == eOpcode.FRAME_COMPLETE)
         {
           // The tick packet carries the server frame first, so it is read before anything else is
           // handled.
@@ -79,7 +79,7 @@ public class WorldClient
 
           _emuPermanentLag = Time.time + 0.100f + UnityEngine.Random.value * 100 * 0.001f;
         }
-        else if (p.cmd < eOpcode.MAX_OPCODE)
+        else if (p.cmd < eOpcode._END)
         {
           _IncomeCommandList.Add(p);
         }

@@ -36,7 +36,7 @@ public class XCharBagController : MonoBehaviour {
     void Update() {
         if (Input.GetKeyDown(KeyCode.G)) {
             _charModel.MainHandPredict.Disactivate();
-            var packet = new NetPacket(eOpcode.e2s_requestActiveSlotSelect, 256);
+            var packet = new NetPacket(eOpcode.CL_SELECT_SLOT, 256);
             // Toggles between slot 1 and slot 0. Any slot other than 1 requests slot 1.
             packet.addByte(_charModel.ds.ActiveSlot == 1 ? 0 : 1);
             WorldClient.Inst.Send(packet, true);
@@ -44,7 +44,7 @@ public class XCharBagController : MonoBehaviour {
 
         if (_bagModel != null && Input.GetKeyDown(KeyCode.F)) {
             if (_canPick) {
-                var packet = new NetPacket(eOpcode.e2s_requestPickFromContainer, 256);
+                var packet = new NetPacket(eOpcode.PLAYER_PICKUP_ITEM, 256);
                 packet.addGUID(_pickContainer.Guid);
                 WorldClient.Inst.Send(packet, true);
             } else if (_canDrop) {

@@ -87,19 +87,19 @@ public class XCharBeltController : GModel {
         }
 
         if (_canSwap && Input.GetKeyDown(KeyCode.Tab)) {
-            var packet = new NetPacket(eOpcode.e2s_requestMainHandToBag, 256);
+            var packet = new NetPacket(eOpcode.CMSG_SWAP2BAG, 256);
             WorldClient.Inst.Send(packet, true);
         }
     }
 
     void _PickUpFromFloorContainer() {
-        var packet = new NetPacket(eOpcode.e2s_requestPickFromContainer, 256);
+        var packet = new NetPacket(eOpcode.PLAYER_PICKUP_ITEM, 256);
         packet.addGUID(_pickContainer.Guid);
         WorldClient.Inst.Send(packet, true);
     }
 
     void _DropItem() {
-        var packet = new NetPacket(eOpcode.e2s_requestDropItem, 256);
+        var packet = new NetPacket(eOpcode.CMSG_ITEM_DROP_BEGIN, 256);
         WorldClient.Inst.Send(packet, true);
     }
 }

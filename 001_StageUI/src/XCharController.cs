@@ -1,7 +1,5 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
-using Common.Extension;
-using UIAnimator;
 using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -135,7 +133,7 @@ public class XCharController : GModel {
         snd.addFloat(_cameraAlt);
 
         snd.addByte(0);
-        WorldClient.Inst.Send(snd, false, eSendMode.Ordered);
+        WorldClient.Inst.Send(snd, false, eSendMode.SERVER);
     }
 
     private void _ItemFocusedUpdate() {

@@ -32,7 +32,7 @@ public class XCharSellControl : GModel {
                     return;
                 }
                 else {
-                    var sndPkt = new NetPacket(eOpcode.DS_GET_ITEM_SELL_PRICE);
+                    var sndPkt = new NetPacket(eOpcode.CMSG_ITEM_SELL_PRICE);
                     sndPkt.addGUID(item.Guid);
                     sndPkt.addByte(_tradeTableRx.Value.ZoneId); 
                     _netClient.Send(sndPkt);
@@ -66,7 +66,7 @@ public class XCharSellControl : GModel {
     private void Update() {
         if (_canSell) {
             if (Input.GetKeyDown(KeyCode.T)) { //Зона взаимодействия для продажи
-                var sndPkt = new NetPacket(eOpcode.DS_SELL_ITEM_CONTAINER);
+                var sndPkt = new NetPacket(eOpcode.CMSG_ITEM_SELL);
                 _netClient.Send(sndPkt);
                 // One press sends one sale; another needs a new price reply.
                 _canSell = false;

@@ -1,6 +1,4 @@
 using System.Net.NetworkInformation;
-using Data;
-using UIAnimator;
 using UniRx;
 using UnityEngine;
 
@@ -36,7 +34,7 @@ public class XCharUseController : MonoBehaviour {
                 _charModel.MainHandPredict.Disactivate();
                 
                 if (_charModel.ds.IndexInBeltRange(slotId)) {
-                    var snd = new NetPacket(eOpcode.DS_SELECT_SLOT);
+                    var snd = new NetPacket(eOpcode.CL_SELECT_SLOT);
                     // Choosing the already active slot sends 0 instead of its id.
                     snd.addByte(
                         _charModel.ds.ActiveSlot == slotId ? 0 : slotId //0 is array danglingLink

@@ -60,6 +60,16 @@ public enum eOpcode
     SMSG_ITEM_LOG_STACKED,
     SMSG_ITEM_LOG_DROP,
 
+    CL_ROOM_HANDSHAKE,
+    ENT_UPDATE_FIELDS,
+    ENT_UPDATE_MOVE,
+    ENT_UPDATE_TRANSFORM,
+    FIRST_CONNECT,
+    NEW_ITEM_SLOT,
+    SIM_CONTROLLED,
+    e2s_requestUnstorePlayerBag,
+    SYS_LOG_MSG,
+
     _END
 }
 
@@ -98,7 +108,13 @@ public enum eTeam : byte
     MAG,
     CYN,
     ORG,
-    SPECTATOR
+    SPECTATOR,
+    ALLY,
+    LOCAL_PLAYER,
+    ENEMY,
+    FIGHTER,
+    TEAMMATE,
+    SAPEG
 };
 
 /// <summary>

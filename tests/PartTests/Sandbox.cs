@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -13,12 +14,7 @@ public abstract class Sandbox : IDisposable
     static readonly string Repo = FindRepo();
     protected readonly string Root = Path.Combine(Path.GetTempPath(), "part-tests-" + Guid.NewGuid().ToString("N"));
 
-    static string FindRepo()
-    {
-        var dir = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "config"))) dir = Path.GetDirectoryName(dir);
-        return dir;
-    }
+    static string FindRepo([CallerFilePath] string source = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", ".."));
 
     static void Copy(string from, string to)
     {

@@ -149,18 +149,18 @@ namespace Items
             // swallowed and anything else goes to the base.
             switch (data.cmd)
             {
-            case eOpcode.sFireStart:
+            case eOpcode.ITEM_ATTACK_BEGIN:
                 _virtFireButton = true;
                 break;
-            case eOpcode.sFireEnd:
+            case eOpcode.ITEM_ATTACK_END:
                 _virtFireButton = false;
                 break;
 
-            case eOpcode.sFire:
-            case eOpcode.sFireHit:
-            case eOpcode.sReloadStart:
-            case eOpcode.sReloadEnd:
-            case eOpcode.sAim:
+            case eOpcode.ITEM_MELEE_ATTACK:
+            case eOpcode.UNIT_DAMAGE:
+            case eOpcode.ITEM_CHARGE_BEGIN:
+            case eOpcode.ITEM_CHARGE_END:
+            case eOpcode.ITEM_ALTER_START:
                 break;
 
             default:
@@ -222,7 +222,7 @@ namespace Items
                     {
                         tgtSignatured = u.Guid;
                         // Sends a Hurt state for this item's guid, flagged reliable.
-                        NetPacket pkt = new NetPacket(eOpcode.UnitSetState, 256);
+                        NetPacket pkt = new NetPacket(eOpcode.UNIT_DAMAGE, 256);
                         pkt.addGUID(this.Guid);
                         pkt.addByte((int) eUnitState.Hurt);
                         WorldClient.Inst.Send(pkt, true);

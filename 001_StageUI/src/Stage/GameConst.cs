@@ -47,9 +47,9 @@ namespace Stage
                     return Color.gray;
                 case eTeam.RED:
                     return redTeamColor;
-                case eTeam.BLUE:
+                case eTeam.BLU:
                     return bluTeamColor;
-                case eTeam.GREEN:
+                case eTeam.GRN:
                     return greenTeamColor;
                 case eTeam.LOCAL_PLAYER:
                     return Color.gray;

@@ -61,20 +61,20 @@ namespace StageUI
                 return;
             }
 
-            _unit.AddFieldListener(eUnitField.HealthCurrent, this, () =>
+            _unit.AddFieldListener(eUnitField.HEALTH, this, () =>
             {
                 HealthHandler(_unit.uds.Health);
             });
-            _unit.AddFieldListener(eUnitField.ManaCurrent, this, () =>
+            _unit.AddFieldListener(eUnitField.MANA, this, () =>
             {
                 ManaHandler(_unit.uds.Mana);
             });
-            _unit.AddFieldListener(ePlayerField.PLAYER_FIELD_COIN, this, () =>
+            _unit.AddFieldListener(ePlayerField.COIN_AMOUNT, this, () =>
             {
-                textCoinAmount.text = _unit.dto.GetUInt(ePlayerField.PLAYER_FIELD_COIN).ToString();
+                textCoinAmount.text = _unit.dto.GetUInt(ePlayerField.COIN_AMOUNT).ToString();
             });
 
-            textCoinAmount.text = _unit.dto.GetUInt(ePlayerField.PLAYER_FIELD_COIN).ToString();
+            textCoinAmount.text = _unit.dto.GetUInt(ePlayerField.COIN_AMOUNT).ToString();
 
 
             HealthHandler(_unit.uds.Health);

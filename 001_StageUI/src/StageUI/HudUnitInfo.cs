@@ -63,11 +63,11 @@ namespace StageUI
         public void Init(UUnit unit)
         {
             _unit = unit;
-            _unit.AddFieldListener<int>((int) eUnitField.UNIT_FIELD_HEALTH, this, () =>
+            _unit.AddFieldListener<int>((int) eUnitField.HEALTH, this, () =>
             {
                 HealthHandler(_unit.uds.Health);
             });
-            _unit.AddFieldListener<int>((int) eUnitField.UNIT_FIELD_MANA, this, () =>
+            _unit.AddFieldListener<int>((int) eUnitField.MANA, this, () =>
             {
                 ManaHandler(_unit.uds.Mana);
             });

@@ -51,7 +51,7 @@ namespace StageUI
                 UpdateRow(
                     guid: rowData[0].AsInt,
                     name: rowData[1],
-                    team: eTeam.BLUE,
+                    team: eTeam.BLU,
                     frags: rowData[2].AsInt,
                     killed: rowData[3].AsInt == 0);
             }
