@@ -64,7 +64,7 @@ public class EntityManager {
     }
 
     if (entityListByIndex.ContainsKey(netIndex)) {
-      throw new CCExeption(string.Format("OnEntityCreate> already has newIndex: {0}", entryId));
+      throw new CCExeption(string.Format("OnEntityCreate> already has newIndex: {0}", netIndex));
     }
 
     if (netIndex == -1) {
@@ -301,9 +301,9 @@ public static class Rc {
     // Packs each axis as (32 + v) * 512 in a ushort, so only -32 to just under 96 fits, at 1/512
     // steps. Example: x = 1.5 gives 33.5 * 512 = 17152, and reading it back gives 17152 / 512 - 32
     // = 1.5. Values outside the range wrap in the cast.
-    nbuf.addShort((ushort)Mathf.FloorToInt((32f + v.x) * 65536f / 128f));
-    nbuf.addShort((ushort)Mathf.FloorToInt((32f + v.y) * 65536f / 128f));
-    nbuf.addShort((ushort)Mathf.FloorToInt((32f + v.z) * 65536f / 128f));
+    nbuf.addShort((short)(ushort)Mathf.FloorToInt((32f + v.x) * 65536f / 128f));
+    nbuf.addShort((short)(ushort)Mathf.FloorToInt((32f + v.y) * 65536f / 128f));
+    nbuf.addShort((short)(ushort)Mathf.FloorToInt((32f + v.z) * 65536f / 128f));
   }
 
   // READ_VEC3
@@ -319,8 +319,8 @@ public static class Rc {
 
   // WRITE_VEC_XZ
   public static void WRITE_VEC_XZ(netbuf_s nbuf, Vector3 v) {
-    nbuf.addShort((ushort)Mathf.FloorToInt((32f + v.x) * 65536f / 128f));
-    nbuf.addShort((ushort)Mathf.FloorToInt((32f + v.z) * 65536f / 128f));
+    nbuf.addShort((short)(ushort)Mathf.FloorToInt((32f + v.x) * 65536f / 128f));
+    nbuf.addShort((short)(ushort)Mathf.FloorToInt((32f + v.z) * 65536f / 128f));
   }
 
   // READ_VEC_XZ
@@ -344,7 +344,7 @@ public static class Rc {
     }
 
     // Exactly 360 gives 65536, which wraps to 0, the same direction.
-    nbuf.addShort((ushort)(r * 65536 / 360));
+    nbuf.addShort((short)(ushort)(r * 65536 / 360));
   }
 
   // READ_ROT16
@@ -374,7 +374,7 @@ public static class Rc {
   public static void WRITE_TIME_FRAME_TICK_16(netbuf_s nbuf, float time) {
     // Rounds up to whole 0.05 s ticks, the same length as G.kFixedDeltaTime. Example: 0.12 s gives
     // ceil(2.4) = 3, which reads back as 0.15 s. At most 65535 ticks, about 3276 s, fit.
-    nbuf.addShort((ushort)Mathf.Ceil(time / 0.05f));
+    nbuf.addShort((short)(ushort)Mathf.Ceil(time / 0.05f));
   }
 
   // READ_TIME_FRAME_TICK_16

@@ -74,7 +74,7 @@ public static class PreloadTKit {
                     continue;
                 }
 
-                DirTest(FilesTool.BuildPath2Config(zipEntry.FullName));
+                DirTest("config/" + zipEntry.FullName);
 
                 using (FileStream fileStrm = new FileStream(outPath, FileMode.Create)) {
                     zipEntry.Open().CopyTo(fileStrm);

@@ -78,6 +78,8 @@ public class XCharUseController : MonoBehaviour {
     }
 
     private void SignalUse(bool isSignal) {
-        Debug.Log("TO SERVER");
+        var snd = new NetPacket(eOpcode.ITEM_MELEE_ATTACK);
+        snd.addGUID(_item.Guid);
+        WorldClient.Inst.Send(snd);
     }
 }

@@ -16,7 +16,7 @@ namespace StandIns
         // The step runs each frame (or fixed step) until it returns false.
         public static void Add(bool fixedStep, Func<bool> step)
         {
-            if (UnityEngine.Time.frameCount < _lastFrame) { _update.Clear(); _fixed.Clear(); } // the host was reset
+            if (UnityEngine.Time.frameCount < _lastFrame) { _update.Clear(); _fixed.Clear(); _lastFrame = UnityEngine.Time.frameCount; } // the host was reset (once)
             // Handlers may have been cleared by EngineHost.Reset: subscribe again, never twice.
             EngineHost.OnUpdate -= TickUpdate; EngineHost.OnUpdate += TickUpdate;
             EngineHost.OnFixedUpdate -= TickFixed; EngineHost.OnFixedUpdate += TickFixed;

@@ -13,5 +13,6 @@ namespace UnityEngine.Animations
     {
         readonly List<ConstraintSource> sources = new List<ConstraintSource>();
         public void SetSource(int index, ConstraintSource source) { while (sources.Count <= index) sources.Add(default); sources[index] = source; }
+        public ConstraintSource GetSource(int index) => sources[index];
     }
 }

@@ -53,6 +53,7 @@ namespace UnityEngine
     {
         readonly Dictionary<object, object> values = new Dictionary<object, object>();
         public void SetFloat(string name, float v) => values[name] = v;
+        public float GetFloat(string name) => values.TryGetValue(name, out var v) ? (float)v : 0f;
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => values[("state", layer)] = stateName;
         public void CrossFade(string stateName, float duration) => values[("state", -1)] = stateName;
         public void SetIKPosition(AvatarIKGoal goal, Vector3 p) => values[(goal, 0)] = p;

@@ -62,7 +62,17 @@ namespace StageUI
 
         private void UpdateRow(int guid, string name, eTeam team, int frags, bool killed)
         {
-
+            var row = rows.Find(x => x.guid == guid);
+            if (row == null)
+            {
+                row = new CRow { guid = guid, uiWidget = Instantiate(playerRowPrefab, transform) };
+                rows.Add(row);
+            }
+            row.visName = name;
+            row.team = team;
+            row.frags = frags;
+            row.killed = killed;
+            row.owner = Player.ServerGuid.Value == (uint)guid;
         }
 
         private void OnRebuildLadder()
