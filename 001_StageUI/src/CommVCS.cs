@@ -605,7 +605,7 @@ public class StageSystem : GModel {
     });
 
     // сервер ответил что мы вошли, делаем сцену игровой
-    Player.InstRx.Subscribe(x => {
+    Player.InstRx.Where(x => x != null).Subscribe(x => {
       flag_CompleteEnterGame = true;
     }).AddTo(this);
 

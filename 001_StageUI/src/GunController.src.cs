@@ -3,8 +3,8 @@ using UniRx;
 using UnityEngine;
 
 /// <summary>
-/// State machine driven by _currState (idle, fire, reloading); a deactivated controller never ticks
-/// again.
+/// State machine driven by _currState (idle, fire, reloading); a deactivated controller ticks again
+/// once activated.
 /// </summary>
 class GunController : GModel, IItemController
 {
@@ -49,6 +49,7 @@ class GunController : GModel, IItemController
       _tmReload    = _carry.ItemEntry.ChargeLoadTime;
 
       _currState = _stateIdle;
+      _isDeactivated = false;
       OnStateChange.SetValueAndForceNotify(eItemLifeEvent.DEFAULT);
       _BuildHUDMsg(eItemLifeEvent.DEFAULT);
     }

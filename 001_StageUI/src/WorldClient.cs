@@ -32,12 +32,13 @@ public class WorldClient
       }
     }
     //для эмуляции лагов через размазывание кушателя
-    bool _doEmuLag = true;
+    // Off: the 100 to 200 ms wait after each tick, at 20 ticks a second, left the client ever further behind.
+    bool _doEmuLag = false;
     List<NetPacket> _IncomeCommandList = new List<NetPacket>();
 
     /// <summary>
-    /// Handles queued server packets with simulated lag: up to 25 ms between packets, and 100 to
-    /// 200 ms after each tick.
+    /// Handles queued server packets; with _doEmuLag, with simulated lag: up to 25 ms between
+    /// packets, and 100 to 200 ms after each tick.
     /// </summary>
     public void ParseIncome()
     {

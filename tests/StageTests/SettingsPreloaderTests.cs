@@ -149,6 +149,6 @@ public class SettingsPreloaderTests : StageSandbox
         for (int i = 0; i < 12; i++) EngineHost.RunFrame(1 / 60f);
         Assert.Equal(scene, loaded);
         SaveBox.Load("player_progress.json", true);
-        Assert.True(SaveBox.inst.tutor_complete);            // the first run marks the tutorial done
+        Assert.Equal(!tutor, SaveBox.inst.tutor_complete);   // only the tutorial run saves it as done
     }
 }

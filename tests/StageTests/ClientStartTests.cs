@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Items;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The client's start as the host plays it: Stage's scene, the native connect, the stand-in server's invite and
+/// spawn of 70013, the HUD, slot keys, the gun, the menu's exit and the 10 s disconnect path.
+/// </summary>
+public class ClientStartTests : StageSandbox, IDisposable
+{
+    readonly Host _host;
+    readonly List<string> _out = new List<string>();
+
+    public ClientStartTests()
+    {
+        Thread.Sleep(50); // an earlier test's embedded server thread has ended
+        _host = new Host { Trace = true };
+        _host.Print = _out.Add;
+    }
+
+    public new void Dispose()
+    {
+        EngineHost.Reset(); // ServerDLL's OnDestroy stops the embedded server's thread
+        Thread.Sleep(50);
+        base.Dispose();
+    }
+
+    UPlayer Me => Player.InstRx.Value;
+
+    // Stage, run near real time until the local player is spawned and its slot items are known.
+    UPlayer Enter()
+    {
+        _host.Start("Stage");
+        for (var t = 0f; t < 8 && !(Me != null && Me.SlotsRx[3] != null); t += 0.1f) _host.Run(0.1f, true);
+        Assert.NotNull(Me);
+        return Me;
+    }
+
+    bool Printed(string line) => _out.Contains(line);
+
+    [Fact]
+    public void Enter_gets_the_invite_and_70013_spawns_with_its_items()
+    {
+        var me = Enter();
+        Assert.True(ClientCore.Inst.isConnected);
+        Assert.Contains("NET> CL_ROOM_HANDSHAKE", _out);
+        Assert.Contains("NET> CL_PLAYER_SPAWN", _out);
+        Assert.Equal(70013, (int)me.ds.PlayerId);
+        Assert.Equal(1, me.predictedMode);
+        Assert.NotNull(me.PredictModel);
+        Assert.IsType<Shotgun>(me.MainHandRx.Value);
+        Assert.Equal(new[] { "Apple", "Sack", "Shotgun", "Shell" }.OrderBy(x => x),
+            EntityManager.GetListByType<UItem>().Select(i => i.ItemEntry.Title).OrderBy(x => x));
+    }
+
+    [Fact]
+    public void The_HUD_shows_the_belt_health_mana_and_coins()
+    {
+        Enter();
+        _host.Run(0.3f);
+        Assert.True(Printed("HUD Health: 80 / 100"));
+        Assert.True(Printed("HUD Mana: 40 / 50"));
+        Assert.True(Printed("HUD Coins: 120"));
+        Assert.True(Printed("HUD Plate(Clone)[1]/Item: Shotgun"));
+        Assert.True(Printed("HUD Plate(Clone)[2]/Item: Apple"));
+        Assert.True(Printed("HUD Plate(Clone)[3]/Item: Empty"));
+    }
+
+    [Fact]
+    public void Slot_keys_select_and_tab_swaps_with_the_bag()
+    {
+        var me = Enter();
+        _host.Apply("2");                                          // key 2: the second belt plate, slot 3
+        Assert.Equal(3, me.ActiveSlotRx.Value);
+        Assert.Equal("Apple", me.MainHandRx.Value.ItemEntry.Title);
+        _host.Apply("3");                                          // slot 4, empty: the bag's item can come out
+        Assert.Null(me.MainHandRx.Value);
+        Assert.True(Printed("HUD PickupActions: PickFromBag[<color=lime>Tab</color>]"));
+        _host.Apply("tab");
+        Assert.Contains("NET> CMSG_SWAP2BAG", _out);
+        Assert.Equal("Shell", me.MainHandRx.Value.ItemEntry.Title);
+        Assert.True(Printed("HUD Plate(Clone)[3]/Item: ShotgunShell"));
+        _host.Apply("tab");                                        // and back into the bag
+        Assert.Null(me.MainHandRx.Value);
+        Assert.True(Printed("HUD Plate(Clone)[3]/Item: Empty"));
+    }
+
+    [Fact]
+    public void Fire_and_reload_send_the_guns_packets_and_loop_back_to_the_shotgun()
+    {
+        var me = Enter();
+        var gun = (Shotgun)me.MainHandRx.Value;
+        _host.Apply("fire");
+        Assert.Equal(new[] { "NET> ITEM_ATTACK_BEGIN", "NET> ITEM_ATTACK_END" }, _out.Where(l => l.StartsWith("NET> ITEM_")));
+        Assert.True(Printed("HUD ItemState: 5/30"));
+        Assert.True(Printed("HUD ItemActions: Fire [<color=lime>RMB</color>] | Reload [<color=lime>R</color>]"));
+        Assert.True((float)typeof(Shotgun).GetField("_nextShotTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(gun) > 0); // it shot
+        _host.Apply("r");
+        _host.Run(0.5f);                                                  // one round loads after ChargeLoadTime 0.5 s
+        Assert.Contains("NET> ITEM_CHARGE_BEGIN", _out);
+        Assert.Contains("NET> ITEM_CHARGE_END", _out);
+        Assert.True(Printed("HUD ItemState: Reloading..."));
+        Assert.True(Printed("HUD ItemState: 6/29"));
+    }
+
+    [Fact]
+    public void The_gun_fires_again_after_another_slot_was_held()
+    {
+        Enter();
+        _host.Apply("2");
+        _host.Apply("1");
+        _host.Apply("fire");
+        Assert.Contains("NET> ITEM_ATTACK_BEGIN", _out);                // a deactivated gun is live again
+    }
+
+    [Fact]
+    public void F_asks_to_drop_the_held_item()
+    {
+        Enter();
+        _host.Apply("f");
+        Assert.Contains("NET> CMSG_ITEM_DROP_BEGIN", _out);
+    }
+
+    [Fact]
+    public void Esc_opens_the_menu_and_exit_twice_leaves_for_Lobby()
+    {
+        Enter();
+        _host.Apply("esc");
+        _host.Apply("click Exit2Lobby");
+        Assert.Null(_host.Ended);                                         // the first press only turns it red
+        _host.Apply("click Exit2Lobby");
+        _host.Run(3.5f);
+        Assert.Equal("Lobby", _host.Ended);
+        Assert.Contains("Host> scene Lobby is not built here: the run ends", _out);
+    }
+
+    [Fact]
+    public void A_server_that_never_answers_takes_the_10s_disconnect_path_to_Lobby()
+    {
+        _host.ServerAnswers = false;
+        _host.Start("Stage");
+        _host.Run(0.5f, true);
+        _host.Run(9f);
+        Assert.Equal("Stage", _host.Scene);
+        _host.Run(1.5f);
+        Assert.Equal("Lobby", _host.Ended);
+        Assert.False(ClientCore.Inst);                                   // the systems were shut down with the scene
+    }
+
+    // ---------------------------------------------------------------- rules and error paths
+
+    [Fact]
+    public void Preloader_goes_to_Stage_until_the_tutorial_is_done_then_to_Lobby()
+    {
+        PreloadTKit.OnceRun();
+        SaveBox.inst.tutor_complete = false;
+        _host.Start();
+        _host.Run(1.2f);
+        Assert.Equal("Stage", _host.Scene);
+        Assert.True(SaveBox.inst.tutor_complete);
+        EngineHost.Reset();
+        var again = new Host { Print = _out.Add };
+        again.Start();
+        again.Run(0.3f);
+        Assert.Equal("Lobby", again.Ended);
+    }
+}
