@@ -139,6 +139,16 @@ public class ClientStartTests : StageSandbox, IDisposable
     }
 
     [Fact]
+    public void Mission_complete_shuts_down_and_loads_RewardArena()
+    {
+        Enter();
+        BroadCastMsg.Eve.MissionComplete.FireEvent();
+        _host.Run(0.5f);
+        Assert.Equal("RewardArena", _host.Ended);
+        Assert.False(ClientCore.Inst);                                   // the systems were shut down with the scene
+    }
+
+    [Fact]
     public void A_server_that_never_answers_takes_the_10s_disconnect_path_to_Lobby()
     {
         _host.ServerAnswers = false;
