@@ -1,10 +1,12 @@
 // Stands in for the engine's player/editor (plays the engine's part): registers the assets, builds the scenes that
 // LoadScene names, plays Zenject's scene context, runs the frame loop near real time, turns typed lines into input,
-// pumps the stand-in game server while Stage is loaded, and prints the HUD's texts whenever they change.
+// pumps the stand-in game server while Stage is loaded, delivers the trigger messages as the physics would, and prints
+// the HUD's texts whenever they change.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using TMPro;
 using UnityEngine;
@@ -52,8 +54,27 @@ public class Host
             if (Trace) foreach (var p in FakeSocket.Inst.incomeCmd) if (p.cmd != eOpcode.SIM_CONTROLLED) Print($"NET> {p.cmd}");
             Server.Pump(Time.time);
         }
+        Triggers();
         EngineHost.RunFrame(Dt);
         PrintHud();
+    }
+
+    // The physics' trigger messages: a character controller whose position enters or leaves a trigger box gets
+    // OnTriggerEnter or OnTriggerExit with that box.
+    readonly HashSet<(CharacterController, BoxCollider)> _inside = new HashSet<(CharacterController, BoxCollider)>();
+
+    void Triggers()
+    {
+        var boxes = UnityEngine.Object.FindObjectsOfType<BoxCollider>().Where(b => b.isTrigger && b.enabled).ToArray();
+        foreach (var cc in UnityEngine.Object.FindObjectsOfType<CharacterController>())
+            foreach (var box in boxes)
+            {
+                var inside = box.bounds.Contains(cc.transform.position);
+                if (inside ? !_inside.Add((cc, box)) : !_inside.Remove((cc, box))) continue;
+                foreach (var mb in cc.GetComponents<MonoBehaviour>())
+                    mb.GetType().GetMethod(inside ? "OnTriggerEnter" : "OnTriggerExit", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        ?.Invoke(mb, new object[] { box });
+            }
     }
 
     readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
@@ -97,8 +118,13 @@ public class Host
         ["r"] = KeyCode.R, ["g"] = KeyCode.G, ["f"] = KeyCode.F, ["e"] = KeyCode.E, ["t"] = KeyCode.T,
         ["tab"] = KeyCode.Tab, ["esc"] = KeyCode.Escape,
     };
+    public static readonly Dictionary<string, (string axis, float value)> Walk = new Dictionary<string, (string, float)>
+    {
+        ["w"] = ("Vertical", 1), ["s"] = ("Vertical", -1), ["a"] = ("Horizontal", -1), ["d"] = ("Horizontal", 1),
+    };
 
-    // One typed line: a key press, "fire" (a press on the aim panel), "click NAME" (a button), "wait N", "quit".
+    // One typed line: a key press, a walk key (held half a second), "fire" (a press on the aim panel), "aim" (the mouse onto
+    // the item container in sight nearest to the player), "click NAME" (a button), "wait N", "quit".
     // Returns false for quit. Each input takes about half a second of frames.
     public bool Apply(string line, bool realTime = false)
     {
@@ -109,7 +135,9 @@ public class Host
         if (w == "wait" && words.Length > 1 && float.TryParse(words[1], System.Globalization.CultureInfo.InvariantCulture, out var s)) { Run(s, realTime); return true; }
         if (w.Length == 1 && char.IsDigit(w[0])) Press(KeyCode.Alpha0 + (w[0] - '0'), realTime);
         else if (Keys.TryGetValue(w, out var key)) Press(key, realTime);
+        else if (Walk.TryGetValue(w, out var walk)) { Input.SetAxis(walk.axis, walk.value); Run(0.5f, realTime); Input.SetAxis(walk.axis, 0); }
         else if (w == "fire") Fire(realTime);
+        else if (w == "aim") Aim();
         else if (w == "click" && words.Length > 1) Click(line.Trim().Substring(6).Trim());
         else Print($"Host> unknown input: {line}");
         Run(0.5f, realTime);
@@ -134,6 +162,16 @@ public class Host
         Input.SetMouseButton(0, false);
         aim.OnPointerUp(new PointerEventData(null) { pointerId = -1, position = e.position });
         Frame();
+    }
+
+    public void Aim()
+    {
+        var me = Player.InstRx.Value;
+        var sight = UnityEngine.Object.FindObjectsOfType<UItemContainer>().Where(c => me)
+            .OrderBy(c => (c.transform.position - me.transform.position).sqrMagnitude)
+            .Select(c => Camera.main.WorldToScreenPoint(c.transform.position)).Where(p => p.z > 0).ToArray();
+        if (sight.Length == 0) { Print("Host> no item container in sight"); return; }
+        Input.SetMousePosition(sight[0]);
     }
 
     public void Click(string name)

@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// The client's start as the host plays it: Stage's scene, the native connect, the stand-in server's invite and
-/// spawn of 70013, the HUD, slot keys, the gun, the menu's exit and the 10 s disconnect path.
+/// spawn of 70013, the HUD, slot keys, the gun, the item actions, the menu's exit and the 10 s disconnect path.
 /// </summary>
 public class ClientStartTests : StageSandbox, IDisposable
 {
@@ -117,12 +117,63 @@ public class ClientStartTests : StageSandbox, IDisposable
         Assert.Contains("NET> ITEM_ATTACK_BEGIN", _out);                // a deactivated gun is live again
     }
 
+    string Last(string prefix) => _out.Last(l => l.StartsWith(prefix));
+
     [Fact]
-    public void F_asks_to_drop_the_held_item()
+    public void Aim_focuses_the_lying_shells_and_F_stacks_them_into_the_players_shells()
     {
         Enter();
+        _host.Apply("aim");
+        Assert.True(Printed("HUD PickupActions: Pick [<color=lime>F</color>] | SwapToBag [<color=lime>Tab</color>]"));
         _host.Apply("f");
+        Assert.Contains("NET> PLAYER_PICKUP_ITEM", _out);
+        Assert.True(Printed("HUD PickupLog: Stack: <b> ShotgunShell x12</b>"));
+        Assert.Equal("HUD ItemState: 6/42", Last("HUD ItemState"));     // the gun counts the merged shells
+        Assert.Empty(EntityManager.GetListByType<UItemContainer>());
+        Assert.Equal("HUD PickupActions: Drop [<color=lime>F</color>] | SwapToBag [<color=lime>Tab</color>]", Last("HUD PickupActions"));
+    }
+
+    [Fact]
+    public void F_drops_the_held_item_into_a_container_that_the_bag_stores_and_unstores()
+    {
+        var me = Enter();
+        _host.Apply("2");
+        var apple = me.MainHandRx.Value.Guid;
+        _host.Apply("f");                                                 // the apple is thrown and lands
         Assert.Contains("NET> CMSG_ITEM_DROP_BEGIN", _out);
+        Assert.Contains("NET> CMSG_ITEM_ON_FLOOR", _out);
+        var lying = Assert.Single(EntityManager.GetListByType<UItemContainer>(), c => c.ItemEntry.ID == "Apple");
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<UItem>(), i => i.Guid == apple); // the container took over
+        _host.Apply("aim");
+        _host.Apply("g");
+        Assert.Equal("HUD ItemActions: Store [F]", Last("HUD ItemActions"));
+        _host.Apply("f");
+        Assert.True(Printed("HUD PickupLog: Store: <b> Apple x3</b>"));
+        Assert.Equal("HUD ItemState: 2/6", Last("HUD ItemState"));
+        Assert.False(lying);
+        _host.Apply("f");                                                 // nothing in focus: the bag's top comes out
+        Assert.Contains("NET> e2s_requestUnstorePlayerBag", _out);
+        Assert.True(Printed("HUD PickupLog: Unstore: <b> Apple x3</b>"));
+        Assert.Equal("HUD ItemState: 1/6", Last("HUD ItemState"));
+        Assert.Single(EntityManager.GetListByType<UItemContainer>(), c => c.ItemEntry.ID == "Apple");
+    }
+
+    [Fact]
+    public void Walking_into_the_trading_zone_prices_the_held_gun_and_T_sells_it()
+    {
+        Enter();
+        _host.Apply("w");
+        Assert.Contains("NET> CMSG_ITEM_SELL_PRICE", _out);
+        Assert.Equal("HUD InteractionZone: Sell $40 [<color=lime>T</color>]", Last("HUD InteractionZone"));
+        _host.Apply("s");                                                 // out of the zone: nothing to sell
+        Assert.Equal("HUD InteractionZone: ", Last("HUD InteractionZone"));
+        _host.Apply("t");
+        Assert.DoesNotContain("NET> CMSG_ITEM_SELL", _out);
+        _host.Apply("w");
+        _host.Apply("t");
+        Assert.Single(_out, "NET> CMSG_ITEM_SELL");
+        Assert.True(Printed("HUD Coins: 160"));
+        Assert.Null(Me.MainHandRx.Value);
     }
 
     [Fact]
