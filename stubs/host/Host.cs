@@ -123,7 +123,7 @@ public class Host
         ["w"] = ("Vertical", 1), ["s"] = ("Vertical", -1), ["a"] = ("Horizontal", -1), ["d"] = ("Horizontal", 1),
     };
 
-    // One typed line: a key press, a walk key (held half a second), "fire" (a press on the aim panel), "aim" (the mouse onto
+    // One typed line: a key press, "hold KEY N" (a key held N seconds), a walk key (held half a second), "fire" (a press on the aim panel), "aim" (the mouse onto
     // the item container in sight nearest to the player), "click NAME" (a button), "wait N", "quit".
     // Returns false for quit. Each input takes about half a second of frames.
     public bool Apply(string line, bool realTime = false)
@@ -136,6 +136,9 @@ public class Host
         if (w.Length == 1 && char.IsDigit(w[0])) Press(KeyCode.Alpha0 + (w[0] - '0'), realTime);
         else if (Keys.TryGetValue(w, out var key)) Press(key, realTime);
         else if (Walk.TryGetValue(w, out var walk)) { Input.SetAxis(walk.axis, walk.value); Run(0.5f, realTime); Input.SetAxis(walk.axis, 0); }
+        else if (w == "hold" && words.Length > 2 && Keys.TryGetValue(words[1], out var held)
+                 && float.TryParse(words[2], System.Globalization.CultureInfo.InvariantCulture, out var time))
+        { Input.SetKey(held, true); Run(time, realTime); Input.SetKey(held, false); }
         else if (w == "fire") Fire(realTime);
         else if (w == "aim") Aim();
         else if (w == "click" && words.Length > 1) Click(line.Trim().Substring(6).Trim());
