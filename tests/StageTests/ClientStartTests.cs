@@ -125,6 +125,7 @@ public class ClientStartTests : StageSandbox, IDisposable
         Enter();
         _host.Apply("aim");
         Assert.True(Printed("HUD PickupActions: Pick [<color=lime>F</color>] | SwapToBag [<color=lime>Tab</color>]"));
+        Assert.True(Printed("HUD ItemTitle: ShotgunShell"));                // the linked HUD names the focused item
         _host.Apply("f");
         Assert.Contains("NET> PLAYER_PICKUP_ITEM", _out);
         Assert.True(Printed("HUD PickupLog: Stack: <b> ShotgunShell x12</b>"));
