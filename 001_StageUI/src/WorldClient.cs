@@ -58,7 +58,7 @@ public class WorldClient
         var p = FakeSocket.Inst.outcomeCmd.Dequeue();
         p.ResetReader();
 
-        // Opcodes below SYS_TICK go straight to the entity manager; higher ones wait for the next
+        // Opcodes below FRAME_COMPLETE go straight to the entity manager; higher ones wait for the next
         // tick.
         if (p.cmd < eOpcode.FRAME_COMPLETE)
           EntityManager.Inst.PacketHandler(p);

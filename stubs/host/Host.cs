@@ -170,7 +170,7 @@ public class Host
     public void Aim()
     {
         var me = Player.InstRx.Value;
-        var sight = UnityEngine.Object.FindObjectsOfType<UItemContainer>().Where(c => me)
+        var sight = !me ? Array.Empty<Vector3>() : UnityEngine.Object.FindObjectsOfType<UItemContainer>()
             .OrderBy(c => (c.transform.position - me.transform.position).sqrMagnitude)
             .Select(c => Camera.main.WorldToScreenPoint(c.transform.position)).Where(p => p.z > 0).ToArray();
         if (sight.Length == 0) { Print("Host> no item container in sight"); return; }

@@ -166,13 +166,14 @@ public class StandInServer
             Player.TryMergeStackableItemEnySlot(item);
             if (item.ds.StackAmount != before) Log(eOpcode.SMSG_ITEM_LOG_STACKED, item, before - item.ds.StackAmount);
         }
-        var slot = item.ds.StackAmount == 0 ? 0 : Player.ds.IsBagActive ? Player.ds.FreeBagSlotIndex() : Player.ds.FreeBeltSlotIndex();
-        if (slot > 0 || item.ds.StackAmount == 0)
+        var usedUp = item.ds.StackAmount == 0;
+        var slot = Player.ds.IsBagActive ? Player.ds.FreeBagSlotIndex() : Player.ds.FreeBeltSlotIndex();
+        if (usedUp || slot > 0)
         {
             Delete(item.PlaceContainer);
             _map.PickItem(containerGuid);
         }
-        if (slot > 0)
+        if (!usedUp && slot > 0)
         {
             Player.AppendItem(slot, item);
             Create(item);
