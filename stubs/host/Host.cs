@@ -23,7 +23,7 @@ public class Host
     public string Ended { get; private set; }       // why the run ended (a scene that isn't built here)
     public bool ServerAnswers = true;                 // false: a game server that never answers
     public Action<string> Print = Console.WriteLine;
-    public bool Trace;                                // print the packets the client sends to the server
+    public bool Trace;                                // print the packets the client sends to the server (a hit with its gun and state)
 
     readonly Dictionary<Component, string> _shown = new Dictionary<Component, string>();
 
@@ -51,12 +51,22 @@ public class Host
         if (Server == null && ServerAnswers && Scene == "Stage" && FakeSocket.Inst?.incomeCmd.Count > 0) Server = new StandInServer();
         if (Server != null)
         {
-            if (Trace) foreach (var p in FakeSocket.Inst.incomeCmd) if (p.cmd != eOpcode.SIM_CONTROLLED) Print($"NET> {p.cmd}");
+            if (Trace) foreach (var p in FakeSocket.Inst.incomeCmd) if (p.cmd != eOpcode.SIM_CONTROLLED) Print($"NET> {p.cmd}{Hit(p)}");
             Server.Pump(Time.time);
         }
         Triggers();
         EngineHost.RunFrame(Dt);
         PrintHud();
+    }
+
+    // A shot's hit, as Shotgun writes it: the gun's guid and the unit state.
+    static string Hit(NetPacket p)
+    {
+        if (p.cmd != eOpcode.UNIT_DAMAGE) return "";
+        var gun = p.getGUID();
+        var state = (eUnitState)p.getByte();
+        p.ResetReader();
+        return $" {gun.TypeId} {gun.Index} {state}";
     }
 
     // The physics' trigger messages: a character controller whose position enters or leaves a trigger box gets
@@ -107,9 +117,14 @@ public class Host
         var name = t.name;
         var p = t.parent;
         if (p == null || p.parent == null || !p.GetComponent<Button>()) return name;
+        return $"{p.name}[{Sibling(p)}]/{name}";
+    }
+
+    static int Sibling(Transform t)
+    {
         var i = 0;
-        foreach (Transform sibling in p.parent) { if (sibling == p) break; i++; }
-        return $"{p.name}[{i}]/{name}";
+        foreach (Transform sibling in t.parent) { if (sibling == t) break; i++; }
+        return i;
     }
 
     // ---------------------------------------------------------------- input
@@ -124,7 +139,8 @@ public class Host
     };
 
     // One typed line: a key press, "hold KEY N" (a key held N seconds), a walk key (held half a second), "fire" (a press on the aim panel), "aim" (the mouse onto
-    // the item container in sight nearest to the player), "click NAME" (a button), "wait N", "quit".
+    // the item container in sight nearest to the player), "look DX DY" (the right button held while the mouse moves by DX, DY over half a second),
+    // "click NAME" (a button or toggle, NAME[i] the i-th child of its parent, as the HUD lines print it), "wait N", "quit".
     // Returns false for quit. Each input takes about half a second of frames.
     public bool Apply(string line, bool realTime = false)
     {
@@ -141,6 +157,8 @@ public class Host
         { Input.SetKey(held, true); Run(time, realTime); Input.SetKey(held, false); }
         else if (w == "fire") Fire(realTime);
         else if (w == "aim") Aim();
+        else if (w == "look" && words.Length > 2 && float.TryParse(words[1], System.Globalization.CultureInfo.InvariantCulture, out var dx)
+                 && float.TryParse(words[2], System.Globalization.CultureInfo.InvariantCulture, out var dy)) Look(dx, dy, realTime);
         else if (w == "click" && words.Length > 1) Click(line.Trim().Substring(6).Trim());
         else Print($"Host> unknown input: {line}");
         Run(0.5f, realTime);
@@ -177,11 +195,27 @@ public class Host
         Input.SetMousePosition(sight[0]);
     }
 
+    // The mouse's turn of the view: the right button held, the mouse moving an equal step each frame.
+    public void Look(float dx, float dy, bool realTime = false)
+    {
+        const int frames = (int)(0.5f / Dt);
+        Input.SetMouseButton(1, true);
+        Input.SetAxis("Mouse X", dx / frames); Input.SetAxis("Mouse Y", dy / frames);
+        Run(frames * Dt, realTime);
+        Input.SetAxis("Mouse X", 0); Input.SetAxis("Mouse Y", 0);
+        Input.SetMouseButton(1, false);
+        Frame();
+    }
+
     public void Click(string name)
     {
-        var button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name.Equals(name, StringComparison.OrdinalIgnoreCase));
-        if (button == null) { Print($"Host> no button {name} on screen"); return; }
-        button.OnPointerClick(new PointerEventData(null) { pointerId = -1 });
+        int? index = null;
+        var bracket = name.IndexOf('[');
+        if (bracket > 0 && int.TryParse(name.Substring(bracket + 1).TrimEnd(']'), out var i)) { index = i; name = name.Substring(0, bracket); }
+        var target = UnityEngine.Object.FindObjectsOfType<Selectable>().FirstOrDefault(b => b.name.Equals(name, StringComparison.OrdinalIgnoreCase)
+                                                                                        && (index == null || Sibling(b.transform) == index));
+        if (!(target is IPointerClickHandler clickable)) { Print($"Host> no button {name} on screen"); return; }
+        clickable.OnPointerClick(new PointerEventData(null) { pointerId = -1 });
     }
 
     // ---------------------------------------------------------------- the player

@@ -1,6 +1,7 @@
 // Stands in for the game server, which cannot be had here. It sits on the other end of FakeSocket.Inst:
 // it answers the enter request with the invite, spawns player 70013 and the items in its slots from the
-// saved records through the part's Player (003) and the containers lying in area_1 through its Map, sends a
+// saved records through the part's Player (003), then a second saved player, 70014, placed by ENTITY_STREAM
+// every tick where the host's camera looks, and the containers lying in area_1 through its Map, sends a
 // FRAME_COMPLETE tick every 0.05 s, and applies the item requests through that Player and Map: slot selection,
 // swap to bag, pick (merged into the player's stacks, the rest into a free belt slot) and store (into the bag
 // while it is active), drop and unstore (the client throws the item; where it lands it lies in a new
@@ -12,6 +13,8 @@ using System.Collections.Generic;
 public class StandInServer
 {
     public const int LocalPlayerId = 70013;
+    public const int OtherPlayerId = 70014;
+    public static readonly float[] OtherPlayerPosition = { 0, 0, 4 }; // ahead of 70013, facing it
     public const string Area = "area_1";
     public const float TickTime = 0.05f;
 
@@ -23,6 +26,7 @@ public class StandInServer
     // Server-side net indices: the player gets 1, then each entity the next one as it is created.
     readonly List<(Entity entity, int netIndex)> _spawned = new List<(Entity, int)>();
     int _lastNetIndex = 1;
+    int _otherNetIndex;
     readonly Map _map = new Map();
     Item _thrown; // dropped or unstored, in the air until the client reports where it landed
 
@@ -40,6 +44,7 @@ public class StandInServer
         FakeSocket.Inst.Recieve(Handle);
         if (time < _nextTick) return;
         _nextTick = Math.Max(_nextTick + TickTime, time);
+        if (_otherNetIndex != 0) Stream(_otherNetIndex, OtherPlayerPosition, 180);
         var tick = new NetPacket(eOpcode.FRAME_COMPLETE);
         tick.addInt(++Frame);
         Send(tick);
@@ -128,6 +133,11 @@ public class StandInServer
         // Items first, so the hand item exists before the player that holds it.
         foreach (var item in Player.GetItemList()) Create(item);
         Create(Player, 1);
+        var other = new Player();
+        other.LoadFromDB(OtherPlayerId);
+        foreach (var item in other.GetItemList()) Create(item);
+        Create(other);
+        _otherNetIndex = _lastNetIndex;
         foreach (var item in _map.ContainerDict.Values) Create(item.PlaceContainer);
     }
 
@@ -143,6 +153,18 @@ public class StandInServer
         p.addInt(entity.dto.EntryId);
         entity.dto.SerializeFull(p);
         entity.dto.ClearChangedList();
+        Send(p);
+    }
+
+    // A move as UPlayer.EntityStream reads it (Rc's packing): each axis as (32 + v) * 512 in a ushort, then the
+    // orient and the altitude in 1/256 turns.
+    static void Stream(int netIndex, float[] position, float orient)
+    {
+        var p = new NetPacket(eOpcode.ENTITY_STREAM);
+        p.addNetIndex(netIndex);
+        foreach (var v in position) p.addShort((short)(ushort)((32 + v) * 512));
+        p.addByte((byte)(orient * 256 / 360));
+        p.addByte(0);
         Send(p);
     }
 

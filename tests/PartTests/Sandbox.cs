@@ -27,6 +27,7 @@ public abstract class Sandbox : IDisposable
     {
         Copy(Path.Combine(Repo, "config"), Path.Combine(Root, "config"));
         Copy(Path.Combine(Repo, "run", "70013"), Path.Combine(Root, "run", "70013"));
+        Copy(Path.Combine(Repo, "run", "70014"), Path.Combine(Root, "run", "70014"));
         Copy(Path.Combine(Repo, "run", "area_1"), Path.Combine(Root, "run", "area_1"));
         Directory.CreateDirectory(Path.Combine(Root, "work"));
         Directory.SetCurrentDirectory(Path.Combine(Root, "work"));

@@ -8,7 +8,8 @@ using Xunit;
 
 /// <summary>
 /// The client's start as the host plays it: Stage's scene, the native connect, the stand-in server's invite and
-/// spawn of 70013, the HUD, slot keys, the gun, the item actions, the menu's exit and the 10 s disconnect path.
+/// spawn of 70013 and 70014, the HUD, slot keys and plates, the gun's hit, the item actions, the view's turn, the menu's
+/// sound toggle and exit and the 10 s disconnect path.
 /// </summary>
 public class ClientStartTests : StageSandbox, IDisposable
 {
@@ -43,7 +44,7 @@ public class ClientStartTests : StageSandbox, IDisposable
     bool Printed(string line) => _out.Contains(line);
 
     [Fact]
-    public void Enter_gets_the_invite_and_70013_spawns_with_its_items()
+    public void Enter_gets_the_invite_70013_spawns_with_its_items_and_70014_stands_where_it_is_streamed()
     {
         var me = Enter();
         Assert.True(ClientCore.Inst.isConnected);
@@ -53,8 +54,14 @@ public class ClientStartTests : StageSandbox, IDisposable
         Assert.Equal(1, me.predictedMode);
         Assert.NotNull(me.PredictModel);
         Assert.IsType<Shotgun>(me.MainHandRx.Value);
-        Assert.Equal(new[] { "Apple", "Sack", "Shotgun", "Shell" }.OrderBy(x => x),
+        Assert.Equal(new[] { "Apple", "Sack", "Shotgun", "Shell", "Sack" }.OrderBy(x => x),   // 70014 has its default sack
             EntityManager.GetListByType<UItem>().Select(i => i.ItemEntry.Title).OrderBy(x => x));
+        var other = Assert.Single(EntityManager.GetListByType<UPlayer>(), p => p != me);
+        Assert.Equal(70014, (int)other.ds.PlayerId);
+        Assert.Equal(0, other.predictedMode);
+        _host.Run(0.5f);
+        Assert.True((other.transform.position - new Vector3(0, 0, 4)).magnitude < 0.01f);   // interpolated from the streams
+        Assert.Equal(180f, other.smoothOrient, 1);
     }
 
     [Fact]
@@ -74,6 +81,10 @@ public class ClientStartTests : StageSandbox, IDisposable
     public void Slot_keys_select_and_tab_swaps_with_the_bag()
     {
         var me = Enter();
+        _host.Apply("click Plate(Clone)[2]");                      // a click on the apple's plate selects slot 3
+        Assert.Equal(3, me.ActiveSlotRx.Value);
+        _host.Apply("click Plate(Clone)[2]");                      // on the active one: none
+        Assert.Equal(0, me.ActiveSlotRx.Value);
         _host.Apply("2");                                          // key 2: the second belt plate, slot 3
         Assert.Equal(3, me.ActiveSlotRx.Value);
         Assert.Equal("Apple", me.MainHandRx.Value.ItemEntry.Title);
@@ -96,6 +107,7 @@ public class ClientStartTests : StageSandbox, IDisposable
         var gun = (Shotgun)me.MainHandRx.Value;
         _host.Apply("fire");
         Assert.Equal(new[] { "NET> ITEM_ATTACK_BEGIN", "NET> ITEM_ATTACK_END" }, _out.Where(l => l.StartsWith("NET> ITEM_")));
+        Assert.Single(_out, $"NET> UNIT_DAMAGE ITEM {gun.Guid.Index} Hurt");     // the shot hit 70014
         Assert.True(Printed("HUD ItemState: 5/30"));
         Assert.True(Printed("HUD ItemActions: Fire [<color=lime>RMB</color>] | Reload [<color=lime>R</color>]"));
         Assert.True((float)typeof(Shotgun).GetField("_nextShotTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(gun) > 0); // it shot
@@ -178,10 +190,23 @@ public class ClientStartTests : StageSandbox, IDisposable
     }
 
     [Fact]
-    public void Esc_opens_the_menu_and_exit_twice_leaves_for_Lobby()
+    public void Turning_the_view_by_half_a_turn_walks_away_from_the_trading_zone()
+    {
+        var me = Enter();
+        _host.Apply("look 96 0");                                        // right button held: 96 mouse units at sensitivity 10
+        Assert.Equal(180f, XAimFPSInput.cursorOrient, 1);
+        _host.Apply("w");
+        Assert.True(me.transform.position.z < -1);
+        Assert.DoesNotContain("NET> CMSG_ITEM_SELL_PRICE", _out);
+    }
+
+    [Fact]
+    public void Esc_opens_the_menu_where_the_sound_toggle_saves_and_exit_twice_leaves_for_Lobby()
     {
         Enter();
         _host.Apply("esc");
+        _host.Apply("click Sound");
+        Assert.Contains("\"opt_sound\": false", RunFile("player_progress.json"));
         _host.Apply("click Exit2Lobby");
         Assert.Null(_host.Ended);                                         // the first press only turns it red
         _host.Apply("click Exit2Lobby");

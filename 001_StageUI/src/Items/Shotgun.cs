@@ -196,7 +196,7 @@ namespace Items
 
 
             Vector3 destPoint = fireStartPoint + fireVectorDir * fireRange;
-            // Mask -277 excludes layers 0, 2, 4 and 8 from the ray.
+            // Mask -277 excludes layers 2, 4 and 8 from the ray.
             bool isHit = Physics.Raycast(new Ray(fireStartPoint, fireVectorDir), out RaycastHit hit, fireRange, -277);
             if (isHit)
             {
