@@ -136,12 +136,11 @@ public class StandInServer
         var other = new Player();
         other.LoadFromDB(OtherPlayerId);
         foreach (var item in other.GetItemList()) Create(item);
-        Create(other);
-        _otherNetIndex = _lastNetIndex;
+        _otherNetIndex = Create(other);
         foreach (var item in _map.ContainerDict.Values) Create(item.PlaceContainer);
     }
 
-    void Create(Entity entity, int netIndex = 0)
+    int Create(Entity entity, int netIndex = 0)
     {
         if (netIndex == 0) netIndex = ++_lastNetIndex;
         _spawned.Add((entity, netIndex));
@@ -154,6 +153,7 @@ public class StandInServer
         entity.dto.SerializeFull(p);
         entity.dto.ClearChangedList();
         Send(p);
+        return netIndex;
     }
 
     // A move as UPlayer.EntityStream reads it (Rc's packing): each axis as (32 + v) * 512 in a ushort, then the
