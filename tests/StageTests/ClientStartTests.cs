@@ -105,6 +105,7 @@ public class ClientStartTests : StageSandbox, IDisposable
     {
         var me = Enter();
         var gun = (Shotgun)me.MainHandRx.Value;
+        _host.Run(0.5f);                                                  // until 70014 stands where it is streamed
         _host.Apply("fire");
         Assert.Equal(new[] { "NET> ITEM_ATTACK_BEGIN", "NET> ITEM_ATTACK_END" }, _out.Where(l => l.StartsWith("NET> ITEM_")));
         Assert.Single(_out, $"NET> UNIT_DAMAGE ITEM {gun.Guid.Index} Hurt");     // the shot hit 70014
@@ -203,6 +204,7 @@ public class ClientStartTests : StageSandbox, IDisposable
     [Fact]
     public void Esc_opens_the_menu_where_the_sound_toggle_saves_and_exit_twice_leaves_for_Lobby()
     {
+        SaveBox.Load("player_progress.json", true);                      // as the Preloader loads it
         Enter();
         _host.Apply("esc");
         _host.Apply("click Sound");
