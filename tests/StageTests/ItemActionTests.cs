@@ -119,6 +119,15 @@ public class ItemActionTests : StageSandbox
         return c;
     }
 
+    // F on a focused container asks for it (the belt's pick and the bag's store are one request).
+    void F_asks_for_container_9()
+    {
+        Rig.Press(KeyCode.F);
+        var pick = Rig.Read(Rig.Sent().Single());
+        Assert.Equal(eOpcode.PLAYER_PICKUP_ITEM, pick.cmd);
+        Assert.Equal(new ObjectGuid(eType.ITEM_CONTAINER, 9), pick.getGUID());
+    }
+
     [Fact]
     public void Belt_picks_the_focused_container_drops_and_moves_to_the_bag()
     {
@@ -129,10 +138,7 @@ public class ItemActionTests : StageSandbox
         _control.FocusedItemRx.Value = Container(9);
         Assert.Equal("Pick [<color=lime>F</color>]\nMoveToBag [<color=lime>Tab</color>]", Rig.Text("txtPickupActions"));
 
-        Rig.Press(KeyCode.F);
-        var pick = Rig.Read(Rig.Sent().Single());
-        Assert.Equal(eOpcode.PLAYER_PICKUP_ITEM, pick.cmd);
-        Assert.Equal(new ObjectGuid(eType.ITEM_CONTAINER, 9), pick.getGUID());
+        F_asks_for_container_9();
 
         _control.FocusedItemRx.Value = null;
         Rig.Press(KeyCode.F);
@@ -166,10 +172,7 @@ public class ItemActionTests : StageSandbox
         _control.FocusedItemRx.Value = Container(9);
         Assert.Equal("Store [F]", Rig.Text("txtItemActions"));
         Assert.Equal("3/6", Rig.Text("txtItemState"));
-        Rig.Press(KeyCode.F);
-        var store = Rig.Read(Rig.Sent().Single());
-        Assert.Equal(eOpcode.PLAYER_PICKUP_ITEM, store.cmd);
-        Assert.Equal(new ObjectGuid(eType.ITEM_CONTAINER, 9), store.getGUID());
+        F_asks_for_container_9();
 
         _control.FocusedItemRx.Value = null;
         Assert.Equal("Unstore [F]", Rig.Text("txtItemActions"));
