@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// The client's start as the host plays it: Stage's scene, the native connect, the stand-in server's invite and
-/// spawn of 70013 and 70014, the HUD, slot keys and plates, the gun's hit, the item actions, the view's turn, the menu's
+/// spawn of 70013 and 70014, the HUD, slot keys and plates, the gun's hit and miss, the item actions, the view's turn, the menu's
 /// sound toggle and exit and the 10 s disconnect path.
 /// </summary>
 public class ClientStartTests : StageSandbox, IDisposable
@@ -118,6 +118,10 @@ public class ClientStartTests : StageSandbox, IDisposable
         Assert.Contains("NET> ITEM_CHARGE_END", _out);
         Assert.True(Printed("HUD ItemState: Reloading..."));
         Assert.True(Printed("HUD ItemState: 6/29"));
+        _host.Apply("look 96 0");                                        // a half turn: the view and the shot leave 70014 behind
+        _host.Apply("fire");
+        Assert.True(Printed("HUD ItemState: 5/29"));
+        Assert.Single(_out, $"NET> UNIT_DAMAGE ITEM {gun.Guid.Index} Hurt");     // the shot missed
     }
 
     [Fact]
@@ -136,6 +140,7 @@ public class ClientStartTests : StageSandbox, IDisposable
     public void Aim_focuses_the_lying_shells_and_F_stacks_them_into_the_players_shells()
     {
         Enter();
+        _host.Apply("look 65 0");                                        // the shells lie behind and to the right
         _host.Apply("aim");
         Assert.True(Printed("HUD PickupActions: Pick [<color=lime>F</color>] | SwapToBag [<color=lime>Tab</color>]"));
         Assert.True(Printed("HUD ItemTitle: ShotgunShell"));                // the linked HUD names the focused item
@@ -158,6 +163,7 @@ public class ClientStartTests : StageSandbox, IDisposable
         Assert.Contains("NET> CMSG_ITEM_ON_FLOOR", _out);
         var lying = Assert.Single(EntityManager.GetListByType<UItemContainer>(), c => c.ItemEntry.ID == "Apple");
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<UItem>(), i => i.Guid == apple); // the container took over
+        _host.Apply("look 0 -40");                                       // down to the apple at the player's feet
         _host.Apply("aim");
         _host.Apply("g");
         Assert.Equal("HUD ItemActions: Store [F]", Last("HUD ItemActions"));
