@@ -190,14 +190,21 @@ public class ItemActionTests : StageSandbox
         Assert.Empty(Rig.Sent());                                      // no bag in hand: F is the belt's
     }
 
-    [Fact]
-    public void Use_casts_a_consumable_and_sends_its_use_with_the_item_guid()
+    // The use controller with an apple of a 0.5 s cast in the main hand.
+    UItem Apple_in_hand()
     {
         Rig.Make<XCharUseController>(null, ("_charControl", _control));
         var apple = Rig.Item<UItem>(4, 7);
         apple.ds.UseCastTime = 500;
         Rig.Frames();
         _player.MainHandRx.Value = apple;
+        return apple;
+    }
+
+    [Fact]
+    public void Use_casts_a_consumable_and_sends_its_use_with_the_item_guid()
+    {
+        var apple = Apple_in_hand();
         Assert.Equal("UseIt [E]", Rig.Text("txtItemActions"));
 
         Input.SetKey(KeyCode.E, true);
@@ -216,11 +223,7 @@ public class ItemActionTests : StageSandbox
     [Fact]
     public void Use_released_early_sends_nothing_and_slot_keys_select_belt_slots()
     {
-        Rig.Make<XCharUseController>(null, ("_charControl", _control));
-        var apple = Rig.Item<UItem>(4, 7);
-        apple.ds.UseCastTime = 500;
-        Rig.Frames();
-        _player.MainHandRx.Value = apple;
+        Apple_in_hand();
         Input.SetKey(KeyCode.E, true);
         Rig.Frames(10);
         Input.SetKey(KeyCode.E, false);
