@@ -70,7 +70,8 @@ public class CButton : GModel {
         GetComponent<Button>().interactable = !this.isLocked;
 
         var fa = btnTitleTMP.color;
-        fa.a += this.isLocked ? -0.5f : 0.5f;
+        // Unlocking stops at full alpha, so a later lock dims the title.
+        fa.a = Mathf.Min(1f, fa.a + (this.isLocked ? -0.5f : 0.5f));
         
         btnTitleTMP.color = fa;
     }

@@ -166,7 +166,6 @@ public class EntityManager {
     foreach (var e in addedInFrameList) {
       e.EntityStart();
     }
-    addedInFrameList.Clear();
 
     foreach (var e in updatedInFrameList) {
       e.EntityOnUpdate();
@@ -178,9 +177,11 @@ public class EntityManager {
       // Cleared after firing, so the next frame reports only new changes.
       e.dto.changedFields.Clear();
 
-      OnEntityStart.FireEvent(e);
+      // Only the entities started this frame report their start, after their first fields.
+      if (addedInFrameList.Contains(e)) OnEntityStart.FireEvent(e);
     }
     updatedInFrameList.Clear();
+    addedInFrameList.Clear();
   }
 
   // дальние сущности на сервре обновляются в порядке возрастания их расстояния (для более оптимального отката)

@@ -92,14 +92,14 @@ public class HudBeltItemSlots : GModel
                     // Max belt slots count the sack, so belt plates are one fewer; for example 5
                     // max slots shows plates 0 to 3.
                     int maxSlot = maxSlots - 1;
+                    _fadeIndex = 0;
                     for (int i = 0; i < maxSlot; i++)
                     {
                         Transform slot = _slots[i];
                         slot.gameObject.SetActive(true);
 
                         slot.localScale = Vector3.one * 0.001f;
-							// _fadeIndex is never reset, so each pop-in starts 0.2 s later than
-							// the previous one across all rebuilds.
+							// Each pop-in starts 0.2 s after the previous one of this rebuild.
 							MTask.Run(this, 0.2f * _fadeIndex++, () => {
 								slot.DOScale(1f, 0.8f).SetEase(Ease.OutSine);
 							});

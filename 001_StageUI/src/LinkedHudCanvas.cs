@@ -11,6 +11,7 @@ public class LinkedHudCanvas : GModel
 	[SerializeField] Texture2D _cursorIco;
 	[SerializeField] Texture2D _cursorEyeIco;
 	[SerializeField] Button bt;
+	IDisposable _focusDsp;
 
 	void Start()
 	{
@@ -43,9 +44,9 @@ public class LinkedHudCanvas : GModel
 			.Where(x => x != null)
 			.Subscribe(x =>
 			{
-				// Focus subscriptions are tied to this object only, so ones from a previous player
-				// stay active.
-				x.PredictModel.FocusedItemRx
+				// The previous player's focus subscription ends when a new player comes.
+				_focusDsp?.Dispose();
+				_focusDsp = x.PredictModel.FocusedItemRx
 					.Subscribe(a =>
 					{
 						// The eye cursor marks a focused item; losing focus restores the default

@@ -32,7 +32,8 @@ public class MEvent<T>
 
 	public void RemoveAllListeners()
 	{
-		_actList = new List<SubsriberInfo>();
+		// Unlinks every entry, as RemoveListener does, so a FireEvent in progress skips them.
+		foreach (var a in _actList) a.carry = null;
 	}
 
 	public void RemoveListener(
@@ -110,7 +111,7 @@ public class MEvent
 
 	public void RemoveAllListeners()
 	{
-		actList = new List<SubsriberInfo>();
+		foreach (var a in actList) a.carry = null;
 	}
 
 	public void RemoveListener(

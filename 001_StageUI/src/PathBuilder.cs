@@ -14,6 +14,7 @@ public class PathBuilder : MonoBehaviour
     private static bool rebuildDone { get; set; } = true;
 
     public bool needRebuild = false;
+    private bool _rebuilding;
 
     [SerializeField] private bool editorViewPathVoxels = false;
     [SerializeField] private Transform voxPrefab;
@@ -71,7 +72,7 @@ public class PathBuilder : MonoBehaviour
     private void SavePathVox(int xsize, int zsize, byte[] vox, string fpname)
     {
         using (BinaryWriter bw = new BinaryWriter(
-            File.Open(FilesTool.BuildPath2Config(fpname), FileMode.OpenOrCreate)))
+            File.Open(FilesTool.BuildPath2Config(fpname), FileMode.Create)))
         {
             // Layout: int 255, int 1, int xsize, int zsize, then the voxel bytes with no length
             // prefix.
@@ -119,6 +120,7 @@ public class PathBuilder : MonoBehaviour
         surface.navMeshData = data;
         surface.AddData();
         rebuildDone = true;
+        _rebuilding = false;
     }
 
     static NavMeshData InitializeBakeData(NavMeshSurface surface)
@@ -141,8 +143,21 @@ public class PathBuilder : MonoBehaviour
         if (rebuildDone && needRebuild)
         {
             rebuildDone = false;
+            _rebuilding = true;
             StartCoroutine(BuildNavmesh(_surface));
             needRebuild = false;
+        }
+    }
+
+    void OnDisable()
+    {
+        // A rebuild cut short with this builder frees the shared flag and runs again once it is
+        // enabled.
+        if (_rebuilding)
+        {
+            _rebuilding = false;
+            rebuildDone = true;
+            needRebuild = true;
         }
     }
 }

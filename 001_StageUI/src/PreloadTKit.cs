@@ -76,8 +76,9 @@ public static class PreloadTKit {
 
                 DirTest("config/" + zipEntry.FullName);
 
-                using (FileStream fileStrm = new FileStream(outPath, FileMode.Create)) {
-                    zipEntry.Open().CopyTo(fileStrm);
+                using (FileStream fileStrm = new FileStream(outPath, FileMode.Create))
+                using (Stream entryStrm = zipEntry.Open()) {
+                    entryStrm.CopyTo(fileStrm);
                 }
             }
             Debug.Log("UnpackConfigZip> Done");

@@ -243,7 +243,7 @@ public class UPlayer : UUnit {
         transform.position = _nextPos = _prevPos = pos;
         
         restPrevPosition = pos;
-        _nextAltitude = _prevAltitude = orient;
+        _nextAltitude = _prevAltitude = 0;
         smoothOrient = _nextOrient = _prevOrient = orient;
         smoothAltitude = 0;
         LerpTransform(_nextPos, _nextAltitude, _nextOrient);
@@ -262,6 +262,7 @@ public class UPlayer : UUnit {
 
         if (mode != 0) {
             predictedMode = mode;
+            if (PredictModel == true) Destroy(PredictModel.gameObject);
             PredictModel = Instantiate(G.gameConst.predict_XCharModel);
             PredictModel.SetControlledUnit(this);
             
@@ -272,6 +273,7 @@ public class UPlayer : UUnit {
             }
         }
         else {
+            predictedMode = 0;
             if (PredictModel == true) {
                 Destroy(PredictModel.gameObject);
             }

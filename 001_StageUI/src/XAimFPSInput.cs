@@ -107,8 +107,8 @@ public class XAimFPSInput : EventTrigger {
 
         if (eventData.pointerId == -1) eventData.pointerId = 255;
 
-        // The -1 remap happens before this line, so the stored id is never negative.
-        _curTouch = Mathf.Abs(eventData.pointerId);
+        // Stored as it comes, so the release and drag of the same pointer match it.
+        _curTouch = eventData.pointerId;
         var initPosScn = eventData.position;
         initPosScn.x *= G.screenXMul;
         initPosScn.y *= G.screenYMul;

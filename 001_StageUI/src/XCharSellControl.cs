@@ -25,7 +25,10 @@ public class XCharSellControl : GModel {
         _tradeTableRx.Value = other.GetComponent<TradingTable>();
         // Fires at once for the current item and again whenever the held item changes, asking for
         // a fresh price each time.
+        _dspMainHand?.Dispose();
         _dspMainHand = _charModel.MainHandRx.Subscribe(item => {
+            // The price of an earlier item no longer holds.
+            _canSell = false;
             if (item != null) {
                 if (_charModel.ds.IsBagActive) {
                     _hud.SetInteractionZoneTitle("NotForSell");

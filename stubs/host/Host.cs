@@ -59,14 +59,14 @@ public class Host
         PrintHud();
     }
 
-    // A shot's hit, as Shotgun writes it: the gun's guid and the unit state.
+    // A shot's hit, as Shotgun writes it: the hit unit's guid and the unit state.
     static string Hit(NetPacket p)
     {
         if (p.cmd != eOpcode.UNIT_DAMAGE) return "";
-        var gun = p.getGUID();
+        var unit = p.getGUID();
         var state = (eUnitState)p.getByte();
         p.ResetReader();
-        return $" {gun.TypeId} {gun.Index} {state}";
+        return $" {unit.TypeId} {unit.Index} {state}";
     }
 
     // The physics' trigger messages: a character controller whose position enters or leaves a trigger box gets

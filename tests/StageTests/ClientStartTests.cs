@@ -105,10 +105,11 @@ public class ClientStartTests : StageSandbox, IDisposable
     {
         var me = Enter();
         var gun = (Shotgun)me.MainHandRx.Value;
+        const string hit = "NET> UNIT_DAMAGE PLAYER 70014 Hurt";
         _host.Run(0.5f);                                                  // until 70014 stands where it is streamed
         _host.Apply("fire");
         Assert.Equal(new[] { "NET> ITEM_ATTACK_BEGIN", "NET> ITEM_ATTACK_END" }, _out.Where(l => l.StartsWith("NET> ITEM_")));
-        Assert.Single(_out, $"NET> UNIT_DAMAGE ITEM {gun.Guid.Index} Hurt");     // the shot hit 70014
+        Assert.Single(_out, hit);                                         // the shot hit 70014
         Assert.True(Printed("HUD ItemState: 5/30"));
         Assert.True(Printed("HUD ItemActions: Fire [<color=lime>RMB</color>] | Reload [<color=lime>R</color>]"));
         Assert.True((float)typeof(Shotgun).GetField("_nextShotTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(gun) > 0); // it shot
@@ -121,7 +122,7 @@ public class ClientStartTests : StageSandbox, IDisposable
         _host.Apply("look 96 0");                                        // a half turn: the view and the shot leave 70014 behind
         _host.Apply("fire");
         Assert.True(Printed("HUD ItemState: 5/29"));
-        Assert.Single(_out, $"NET> UNIT_DAMAGE ITEM {gun.Guid.Index} Hurt");     // the shot missed
+        Assert.Single(_out, hit);                                         // the shot missed
     }
 
     [Fact]

@@ -101,6 +101,16 @@ public class HelperTests : StageSandbox
         EngineHost.RunFrame(1 / 60f);
         Assert.Null(EntityManager.Get<UPlayer>(pg));
         Assert.False(p);
+
+        var create = new NetPacket(eOpcode.ENTITY_CREATE);
+        create.addNetIndex(7); create.addByte(0); create.addGUID(new ObjectGuid(eType.ITEM, 8)); create.addByte(0); create.addInt(2);
+        var update = new NetPacket(eOpcode.ENTITY_FIELDS_UPDATE);
+        update.addNetIndex(7);
+        var starts = 0;
+        em.OnEntityStart.AddListener(new GameObject("listener"), e => starts++);
+        foreach (var pkt in new[] { create, new NetPacket(eOpcode.FRAME_COMPLETE), update, new NetPacket(eOpcode.FRAME_COMPLETE) })
+            em.PacketHandler(Rig.Read(pkt));
+        Assert.Equal(1, starts);                    // the start is told once, not again on the update
     }
 
     [Fact]
@@ -114,6 +124,41 @@ public class HelperTests : StageSandbox
         Assert.Throws<CCExeption>(() => em.EntityCreate(eType.ITEM, 2, new ObjectGuid(eType.ITEM, 8), -1));
         Assert.Equal(1, f.made);
         Assert.Contains("type missmach", Assert.Throws<CCExeption>(() => em.EntityCreate(eType.UNIT, 2, new ObjectGuid(eType.UNIT, 9), 12)).Message);
+    }
+
+    [Fact]
+    public void MEvent_handler_may_remove_all_listeners_while_it_fires()
+    {
+        var ev = new MEvent<int>();
+        var (a, b) = (new GameObject("a"), new GameObject("b"));
+        var got = new List<string>();
+        ev.AddListener(a, x => { got.Add("a" + x); ev.RemoveAllListeners(); });
+        ev.AddListener(b, x => got.Add("b" + x));
+        ev.FireEvent(1);                            // b is removed before its turn
+        ev.FireEvent(2);
+        Assert.Equal(new[] { "a1" }, got);
+    }
+
+    [Fact]
+    public void PathBuilder_rebuilds_one_at_a_time_and_a_cut_short_rebuild_frees_the_others()
+    {
+        static PathBuilder Builder()
+        {
+            var go = new GameObject("nav");
+            go.AddComponent<Unity.AI.Navigation.NavMeshSurface>();
+            var b = go.AddComponent<PathBuilder>();
+            EngineHost.RunFrame(1 / 60f);
+            b.needRebuild = true;
+            EngineHost.RunFrame(1 / 60f);
+            return b;
+        }
+        var a = Builder();
+        Assert.False(a.needRebuild);                // a rebuilds
+        a.gameObject.SetActive(false);              // a scene change, say, cuts it short
+        var b = Builder();
+        Assert.False(b.needRebuild);                // so b may rebuild
+        a.gameObject.SetActive(true);
+        Assert.True(a.needRebuild);                 // and a asks again
     }
 
     static CrossTest Cross(Vector3 bPos, float bYaw, float bspeed, float aspeed = 1)

@@ -92,6 +92,11 @@ public class HudTests : StageSandbox
         p.SlotsRx[3] = null;
         Assert.Equal("Empty", plates[1].GetChild(1).GetComponent<Text>().text);
 
+        Rig.Frames(120);
+        p.MaxBeltSlotRx.Value = 5;                                     // a rebuild pops the plates in as fast as the first
+        Rig.Frames(90);
+        Assert.All(plates.Take(4), t => Assert.Equal(Vector3.one, t.localScale));
+
         plates[2].GetComponent<Button>().onClick.Invoke();             // plate 3 is position 4
         Assert.Equal(4, Rig.Read(Rig.Sent().Single()).getByte());
 
@@ -271,15 +276,52 @@ public class HudTests : StageSandbox
         ladder.ParsePage($"{{\"red\":[[{me.Guid.Value},\"Ann\",5,1]],\"blu\":[[2,\"Bob\",3,0]]}}");
         Assert.True(ladder.gameObject.activeSelf);
         var rows = ladder.GetComponentsInChildren<LadderPlayerRow>().OrderBy(r => Get<Image>(r, "teamColor").color.b).ToArray();
-        Assert.Equal(new[] { "5", "3" }, rows.Select(r => Get<Text>(r, "txtPlayerName").text));
+        Assert.Equal(new[] { "Ann", "Bob" }, rows.Select(r => Get<Text>(r, "txtPlayerName").text));
         Assert.Equal(new[] { Color.red, Blue }, rows.Select(r => Get<Image>(r, "teamColor").color));
         Assert.Equal(new[] { false, true }, rows.Select(r => Get<Transform>(r, "imgDie").gameObject.activeSelf));
         Assert.Equal(new[] { 0.4f, 0.2f }, rows.Select(r => Get<Image>(r, "playerNameBack").color.r));   // the own row is lighter
 
         ladder.ParsePage("{\"red\":[],\"blu\":[[2,\"Bob\",4,1]]}");
         Assert.Equal(2, ladder.transform.childCount);
-        Assert.Equal("4", Get<Text>(rows[1], "txtPlayerName").text);
+        Assert.Equal("Bob", Get<Text>(rows[1], "txtPlayerName").text);
         Assert.False(Get<Transform>(rows[1], "imgDie").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Spell_slot_shows_the_players_spell_and_a_destroyed_one_follows_no_later_player()
+    {
+        static UPlayer Caster(int cost)
+        {
+            var p = Unit(100, 50);
+            p.spellSlot[0].spellEntry = new Config.SpellProto { SpellIcon = "icon" };
+            p.spellSlot[0].manaCost = cost;
+            return p;
+        }
+        var view = With<SpellSlotView, Button>(("spellIcon", Rig.Child<Image>(null)));
+        Assert.False(view.gameObject.activeSelf);
+        Player.SetPlayer(Caster(7));
+        Assert.True(view.gameObject.activeSelf);
+        Assert.Equal(7, Get<int>(view, "_manaCost"));
+        Object.Destroy(view.gameObject);
+        Rig.Frames();
+        Player.SetPlayer(Caster(9));
+        Assert.Equal(7, Get<int>(view, "_manaCost"));
+    }
+
+    [Fact]
+    public void Aim_panel_fires_only_while_it_holds_a_pointer()
+    {
+        var aim = Rig.Make<XAimFPSInput>(null, ("towerMovePanel", Rig.Child<RectTransform>(null)), ("towerMovePipka", Rig.Child<RectTransform>(null)));
+        var fired = new List<bool>();
+        XAimFPSInput.fireActivateEvent.AddListener(aim, fired.Add);
+        void Click() { Input.SetMouseButton(0, true); Rig.Frames(); Input.SetMouseButton(0, false); Rig.Frames(); }
+        aim.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null) { pointerId = -2 });   // the right button, pressed and released
+        aim.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null) { pointerId = -2 });
+        Click();
+        Assert.Empty(fired);
+        aim.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null) { pointerId = -1 });
+        Click();
+        Assert.Equal(new[] { true, false }, fired);
     }
 
     static CButton Btn()

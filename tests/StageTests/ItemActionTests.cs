@@ -261,6 +261,11 @@ public class ItemActionTests : StageSandbox
         price.addByte(3); price.addInt(2);
         BattleScenarioClient.Inst.Parse(Rig.Read(price));
         Assert.Equal("Sell $2 [<color=lime>T</color>]", Rig.Text("txtInteractionZone"));
+        _player.MainHandRx.Value = Rig.Item<UItem>(4, 9);              // another item in hand: its price first
+        Assert.Equal(eOpcode.CMSG_ITEM_SELL_PRICE, Rig.Sent().Single().cmd);
+        Rig.Press(KeyCode.T);
+        Assert.Empty(Rig.Sent());
+        BattleScenarioClient.Inst.Parse(Rig.Read(price));
         Rig.Press(KeyCode.T);
         Rig.Press(KeyCode.T);
         Assert.Equal(eOpcode.CMSG_ITEM_SELL, Rig.Sent().Single().cmd);
@@ -289,6 +294,24 @@ public class ItemActionTests : StageSandbox
         Rig.Call(sell, "OnTriggerEnter", zone);
         Assert.Equal("NotForSell", Rig.Text("txtInteractionZone"));
         Assert.Empty(Rig.Sent());
+    }
+
+    [Fact]
+    public void Predicting_makes_the_local_player_and_mode_0_gives_it_up()
+    {
+        G.gameConst = ScriptableObject.CreateInstance<Stage.GameConst>();
+        var model = new GameObject("model");
+        model.SetActive(false);
+        G.gameConst.predict_XCharModel = model.AddComponent<XCharController>();
+        _player.PredictIt(1);
+        var first = _player.PredictModel;
+        Assert.Same(_player, global::Player.InstRx.Value);
+        Assert.Equal("Player", first.gameObject.tag);
+        _player.PredictIt(0);
+        Rig.Frames();
+        Assert.False(first);
+        _player.PredictIt(1);
+        Assert.True(_player.PredictModel);
     }
 
     [Fact]

@@ -221,9 +221,9 @@ namespace Items
                     if (u)
                     {
                         tgtSignatured = u.Guid;
-                        // Sends a Hurt state for this item's guid, flagged reliable.
+                        // Sends a Hurt state for the hit unit's guid, flagged reliable.
                         NetPacket pkt = new NetPacket(eOpcode.UNIT_DAMAGE, 256);
-                        pkt.addGUID(this.Guid);
+                        pkt.addGUID(u.Guid);
                         pkt.addByte((int) eUnitState.Hurt);
                         WorldClient.Inst.Send(pkt, true);
                     }
@@ -281,8 +281,8 @@ namespace Items
                 }
             );
 
-            // The weapon may be destroyed during the await.
-            if (!this) return;
+            // The weapon may be destroyed during the await; its OnDestroy missed this tracer.
+            if (!this) { Destroy(trasser.gameObject); return; }
 
             // The tracer is returned to the pool before the impact effect spawns.
             trasser.gameObject.SetActive(false);

@@ -15,8 +15,9 @@ namespace StageUI
             textXp.text = $"+{xpValue}";
             m_CurrPos = pos;
 
-            // The one-second lifetime matches the one-second alpha fade started in Update, so the
-            // label is gone when fully transparent.
+            // The one-second lifetime matches the one-second alpha fade started here, so the label
+            // is gone when fully transparent.
+            textXp.CrossFadeAlpha(0f, 1f, true);
             MTask.Run(this, 1f, () => { Destroy(gameObject); });
         }
 
@@ -29,7 +30,6 @@ namespace StageUI
             transform.position = new Vector3(screenPos.x, screenPos.y, 0f);
 
             transform.DOScale(1.25f, 0.5f).SetEase(Ease.InOutElastic);
-            textXp.CrossFadeAlpha(0f, 1f, true);
         }
 
         #region u_fields

@@ -46,7 +46,7 @@ namespace StageUI
             {
                 _bar.localScale = new Vector3(currValue01, 1, 1);
                 // The trailing bar starts shrinking 0.3 s after the hit and takes 0.15 s.
-                var t = _barPrev.DOScaleX(currValue01, 0.15f)
+                prevBarScale = _barPrev.DOScaleX(currValue01, 0.15f)
                           .SetDelay(0.30f);
             }
 

@@ -90,9 +90,8 @@ namespace StageUI
                     ck.uiWidget.transform.SetSiblingIndex(index++);
                     ck.uiWidget.VisibleCrownIco(ck.hasCrown);
                     ck.uiWidget.VisibleDieIco(ck.killed);
-                    // The text shown is the frag count, formatted as a string; the owner flag
-                    // selects the lighter self-player background.
-                    ck.uiWidget.SetPlayerName(string.Format("{0}", ck.frags), ck.owner);
+                    // The owner flag selects the lighter self-player background.
+                    ck.uiWidget.SetPlayerName(ck.visName, ck.owner);
                     ck.uiWidget.SetTeamColor(ck.team);
                 }
 
@@ -114,13 +113,13 @@ namespace StageUI
         private class RowComparer : IComparer<CRow>
         {
             /// <summary>
-            /// Returns 0 for the same team and 1 otherwise, even when the arguments are swapped.
+            /// Returns 0 for the same team, otherwise orders by team.
             /// </summary>
             public int Compare(CRow x, CRow y)
             {
                 if (x.team == y.team)
                     return 0;
-                return 1;
+                return x.team.CompareTo(y.team);
             }
         }
 

@@ -46,7 +46,7 @@ namespace Stage.UI
                     // Reads the slot matching this view from the new player.
                     OnChangeSlot((int)slotName, Player.InstRx.Value.spellSlot[(int)slotName]);
                 }
-            });
+            }).AddTo(this);
 
             GetComponent<Button>().onClick.AddListener(OnPressed);
         }
