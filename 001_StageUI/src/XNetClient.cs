@@ -29,6 +29,7 @@ internal class XNetClient {
             m_WebClient.DownloadFile(webFileAddress, targetFile);
         } catch (Exception ex) {
             Debug.LogError($"XNetClient.DownloadFile> Ex: {ex}");
+            throw;
         }
     }
 
