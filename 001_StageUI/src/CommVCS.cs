@@ -414,8 +414,10 @@ public class ServerDLL : MonoBehaviour {
           ServerRebaseDLL.dll_pulse();
           // 1. Net-Parse
           lock (nbuf) {
-            nbuf.Reset();
-            nbuf.length = ServerRebaseDLL.dll_get_log_msg(nbuf.data);
+            if (nbuf.reader == nbuf.length) {
+              nbuf.Reset();
+              nbuf.length = ServerRebaseDLL.dll_get_log_msg(nbuf.data);
+            }
           }
         }
         // Wait for the next frame
