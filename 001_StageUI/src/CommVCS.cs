@@ -933,6 +933,10 @@ public class CameraRT2Screen : MonoBehaviour {
     RenderCam.targetTexture = srcRT;
   }
 
+  void OnDestroy() {
+    Destroy(srcRT);
+  }
+
   void OnRenderImage(RenderTexture src, RenderTexture dst) {
     // Copies the camera's texture to the screen; the incoming src is not used.
     Graphics.Blit(srcRT, dst);
