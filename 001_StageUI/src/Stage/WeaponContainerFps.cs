@@ -8,6 +8,7 @@ namespace Stage
         [SerializeField] private Transform _recoilPivot;
         [SerializeField] private Animator _anima;
         private UPlayer _unit;
+        private System.IDisposable _idleWalkRunSub;
 
         /// <summary>
         /// Moves the weapon to this container's layer and drives the IdleWalkRun animator parameter
@@ -18,10 +19,12 @@ namespace Stage
             weapon.gameObject.SetGameLayerRecursive(gameObject.layer);
             _unit = unit;
 
-            // The subscription is not tied to any lifetime, so every call adds another subscriber.
-            _unit
+            // A new call replaces the previous subscription, and destroying the container ends it.
+            _idleWalkRunSub?.Dispose();
+            _idleWalkRunSub = _unit
                 .idleWalkRunValue
-                .Subscribe(x => { _anima.SetFloat("IdleWalkRun", x); });
+                .Subscribe(x => { _anima.SetFloat("IdleWalkRun", x); })
+                .AddTo(this);
         }
 
         /// <summary>
