@@ -121,12 +121,12 @@ public class CrossTest : MonoBehaviour
         var c1 = A * A + C * C - (ar + br) * (ar + br);
         var dis = b1 * b1 - 4 * a1 * c1;
 
-        // Equal XZ velocities make a1 zero, so the gap never changes and only the present distance
-        // decides.
+        // Equal XZ velocities make a1 zero, so the gap never changes and only the present XZ
+        // distance decides (c1 < 0).
         if (a1 == 0)
         {
             tq = 0;
-            if ((a - b).magnitude < ar + br)
+            if (c1 < 0)
             {
                 isCollide = true;
                 return;
