@@ -21,15 +21,14 @@ namespace StageUI
         }
 
         /// <summary>
-        /// The label is always instantiated, but Init only runs when a player exists.
+        /// The label is made only when a player exists, since Init needs its position.
         /// </summary>
         public void CreateExpirienceInfo(int xpValue)
         {
+            if (!Player.InstRx.Value)
+                return;
             var expInfo = Instantiate(expInfoPrefab, transform);
-            // With no player the label keeps its prefab text and no position, and Init's
-            // one-second self-destruct is never scheduled.
-            if (Player.InstRx.Value)
-                expInfo.Init(xpValue, Player.InstRx.Value.transform.position);
+            expInfo.Init(xpValue, Player.InstRx.Value.transform.position);
         }
 
         /// <summary>
