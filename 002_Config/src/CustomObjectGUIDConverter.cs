@@ -2,13 +2,13 @@ using System;
 using Newtonsoft.Json;
 
 /// <summary>
-/// Writes only the 24-bit index, so the type byte is lost on a save and read back as zero.
+/// Writes the raw value, type byte and index, so a guid reads back as it was saved.
 /// </summary>
 public class CustomObjectGUIDConverter : JsonConverter<ObjectGuid>
 {
     public override void WriteJson(JsonWriter writer, ObjectGuid value, JsonSerializer serializer)
     {
-        writer.WriteValue(value.Index);
+        writer.WriteValue(value.Value);
     }
 
     public override ObjectGuid ReadJson(JsonReader reader, Type objectType, ObjectGuid existingValue, bool hasExistingValue, JsonSerializer serializer)

@@ -13,18 +13,18 @@ public class RowParser {
     public float Float(float defaultVal = 0.0f) {
         string s = data[_ds++];
         float result = defaultVal;
-        // If parsing fails, TryParse sets result to 0, so the default value is not kept.
-        float.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out result);
+        // If parsing fails, the default value is kept.
+        if (!float.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out result)) result = defaultVal;
         // Cuts to two decimals by dropping the rest, not rounding: 1.239 gives 1.23 and -1.239
         // gives -1.23.
-        result = ((int)(result * 100)) * 0.01f;
+        result = ((int)((decimal)result * 100)) * 0.01f;
         return result;
     }
     public int Int(int defaultVal = 0) {
         string s = data[_ds++];
         int result = defaultVal;
-        // As with Float, a failed parse gives 0, not defaultVal.
-        int.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out result);
+        // As with Float, a failed parse gives defaultVal.
+        if (!int.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out result)) result = defaultVal;
         return result;
     }
     public bool Bool(bool defaultVal = false) {
@@ -37,8 +37,8 @@ public class RowParser {
     public T Enum<T>(T defaultVal = default) where T: struct {
         string s = data[_ds++];
         T result = defaultVal;
-        // A failed parse sets result to default(T), not defaultVal.
-        System.Enum.TryParse(s, true, out result);
+        // A failed parse gives defaultVal.
+        if (!System.Enum.TryParse(s, true, out result)) result = defaultVal;
         return result;
     }
 }

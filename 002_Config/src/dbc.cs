@@ -41,8 +41,7 @@ public static class dbc {
             foreach (string line in kek)
             {
                 T el = (T)Activator.CreateInstance(typeof(T));
-                // The first line is the header and is stored under a fixed key instead of being
-                // parsed, so it also appears as an entry in the result.
+                // The first line is the header and is skipped.
                 if (count > 0)
                 {
                     RowParser row = new RowParser(line.Split('\t'));
@@ -50,7 +49,8 @@ public static class dbc {
                 }
                 else
                 {
-                    el.ID = "__header__line";
+                    count++;
+                    continue;
                 }
                 // A duplicate ID replaces the earlier row.
                 storage[el.ID] = el;

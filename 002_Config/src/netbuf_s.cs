@@ -47,9 +47,8 @@ public class netbuf_s
     /// </summary>
     public void addNetIndex<T>(T val)
     {
-        // Convert.ToInt16 throws for values above 32767, so unsigned indices above that cannot be
-        // written.
-        System.Buffer.BlockCopy(BitConverter.GetBytes(Convert.ToInt16(val)), 0, data, length, 2);
+        // Written unsigned, so indices up to 65535 fit.
+        System.Buffer.BlockCopy(BitConverter.GetBytes(Convert.ToUInt16(val)), 0, data, length, 2);
         length += 2;
     }
 
@@ -143,9 +142,8 @@ public class netbuf_s
 
         checkRead(1);
         int limit = Math.Min(length, data.Length);
-        // Stops the scan after 4096 bytes or when reader passes 4095, which truncates longer
-        // strings.
-        while (reader + len < limit && data[reader + len] != 0 && len <= 4095 && reader <= 4095) { len++; }
+        // Stops the scan after 4096 bytes, which truncates longer strings.
+        while (reader + len < limit && data[reader + len] != 0 && len <= 4095) { len++; }
         string str = Encoding.UTF8.GetString(data, reader, len);
         reader += len;
         reader += 1;//terminate

@@ -68,20 +68,22 @@ public class ConfigTests : Sandbox
             "a\t3\t1.239\tx\tcontainer",
             "b\tbad\tbad\t\tnot_a_class",
             "a\t4\t-1.239\tfalse\tWEAPON",
+            "c\t1\t9.9\t\tWEAPON",
         });
         var rows = dbc.TsvParser<Row>.Load(path);
 
         Assert.Equal(3, rows.Count);
-        Assert.True(rows.ContainsKey("__header__line"));
+        Assert.False(rows.ContainsKey("__header__line"));
         var a = rows["a"];  // the later duplicate wins
         Assert.Equal(4, a.IDX);
         Assert.Equal(-1.23f, a.Speed, 4);
         Assert.True(a.Flag);  // any non-empty cell is true
         Assert.Equal(eItemClass.WEAPON, a.Class);
-        var b = rows["b"];    // failed parses give zero, not the default
-        Assert.Equal(0, b.IDX);
-        Assert.Equal(0f, b.Speed);
+        var b = rows["b"];    // failed parses give the default
+        Assert.Equal(7, b.IDX);
+        Assert.Equal(5f, b.Speed);
         Assert.False(b.Flag);
-        Assert.Equal(eItemClass.NONE, b.Class);
+        Assert.Equal(eItemClass.WEAPON, b.Class);
+        Assert.Equal(9.9f, rows["c"].Speed, 4);
     }
 }

@@ -62,7 +62,7 @@ public class DataTests : Sandbox
         DBase.SaveDB("70013/place", place);
         var loaded = DBase.LoadArrayDB<ItemData>("70013/extra");
         Assert.Equal(new ObjectGuid(eType.ITEM, 77), loaded[0].Guid);
-        Assert.Equal(70013u, loaded[0].PlayerOwner.Index);         // only the index is stored
+        Assert.Equal(new ObjectGuid(eType.PLAYER, 70013), loaded[0].PlayerOwner);  // the type is kept
         Assert.Equal(new ObjectGuid(eType.ITEM, 1001), loaded[1].Guid);  // no id saved: a fresh one
         var placeBack = DBase.LoadDB<ItemContainerData>("70013/place");
         Assert.Equal((1f, 2f, 3f, 90f), (placeBack.PositionX, placeBack.PositionY, placeBack.PositionZ, placeBack.Orient));
@@ -128,6 +128,9 @@ public class DataTests : Sandbox
         Assert.Equal(1L << 40, b.getLong());
         Assert.Equal(0x04000007u, b.getGUID().Value);
         Assert.Throws<IndexOutOfRangeException>(() => b.getByte());
+        var big = new netbuf_s(5000) { length = 4096, reader = 4096 };
+        big.addStr("far");
+        Assert.Equal("far", big.getStr());  // a string that starts past byte 4095
         Assert.ThrowsAny<ArgumentException>(() => new netbuf_s(2).addInt(1));  // writes never grow the buffer
     }
 
@@ -140,7 +143,7 @@ public class DataTests : Sandbox
         Assert.True(g);
         Assert.False(new ObjectGuid(eType.ITEM, 0));
         Assert.True(new ObjectGuid(eType.ITEM, 0).IsFree);
-        Assert.Equal("9", JsonConvert.SerializeObject(g, new CustomObjectGUIDConverter()));
+        Assert.Equal(g.Value.ToString(), JsonConvert.SerializeObject(g, new CustomObjectGUIDConverter()));
     }
 
     [Fact]
