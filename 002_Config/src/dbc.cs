@@ -41,7 +41,7 @@ public static class dbc {
             foreach (string line in kek)
             {
                 T el = (T)Activator.CreateInstance(typeof(T));
-                // The first line is the header and is skipped.
+                // The first line is the header; it is not stored.
                 if (count > 0)
                 {
                     RowParser row = new RowParser(line.Split('\t'));
@@ -49,11 +49,10 @@ public static class dbc {
                 }
                 else
                 {
-                    count++;
-                    continue;
+                    el.ID = "__header__line";
                 }
                 // A duplicate ID replaces the earlier row.
-                storage[el.ID] = el;
+                if (count > 0) storage[el.ID] = el;
                 count++;
             }
             return storage;

@@ -21,14 +21,16 @@ namespace StageUI
         }
 
         /// <summary>
-        /// The label is made only when a player exists, since Init needs its position.
+        /// The label is always instantiated, but Init only runs when a player exists.
         /// </summary>
         public void CreateExpirienceInfo(int xpValue)
         {
-            if (!Player.InstRx.Value)
-                return;
             var expInfo = Instantiate(expInfoPrefab, transform);
-            expInfo.Init(xpValue, Player.InstRx.Value.transform.position);
+            // With no player there is no position for the label, so it is removed again.
+            if (Player.InstRx.Value)
+                expInfo.Init(xpValue, Player.InstRx.Value.transform.position);
+            else
+                Destroy(expInfo.gameObject);
         }
 
         /// <summary>
