@@ -24,7 +24,7 @@ public class DataObject
     [JsonIgnore]
     public virtual eType TypeId { get; }
     [JsonIgnore]
-    protected virtual int LastField { get => 2; }
+    protected virtual int LastField { get => (int)eDataField._END; }
     [JsonIgnore]
     public HashSet<int> changedFields { get; private set; } = new HashSet<int>();
 

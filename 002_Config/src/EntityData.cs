@@ -8,7 +8,7 @@ public class EntityData : DataObject
     [JsonProperty(Order = -97)]
     public string Name;
     [JsonIgnore]
-    protected override int LastField { get => 2; }
+    protected override int LastField { get => (int)eDataField._END; }
 
     /// <summary>
     /// Сериализует и записывает поля Не 0

@@ -37,7 +37,7 @@ public class ItemContainerData : EntityData
     /// <summary>
     /// Six slots: the two base fields plus POSITION, POSITION_Y, POSITION_Z and ORIENT.
     /// </summary>
-    protected override int LastField { get => 6; }
+    protected override int LastField { get => (int)eItemContainerFields._END; }
 
     public override void OnDeserializedMethod()
     {

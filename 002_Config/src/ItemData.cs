@@ -7,7 +7,7 @@ public class ItemData : EntityData
     /// <summary>
     /// Fourteen slots: two base fields plus the twelve item fields listed in SerializeField.
     /// </summary>
-    protected override int LastField { get => 14; }
+    protected override int LastField { get => (int)eItemFields._END; }
 
     public ObjectGuid PlayerOwner
     {

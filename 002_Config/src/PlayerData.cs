@@ -20,7 +20,7 @@ public class PlayerData : UnitData
     /// <summary>
     /// Fifty-five slots, which covers the field ids up to 54 in SerializeField.
     /// </summary>
-    protected override int LastField { get => 55; }
+    protected override int LastField { get => (int)ePlayerField._END; }
 
     public int PlayerId
     {
@@ -55,7 +55,7 @@ public class PlayerData : UnitData
     {
         // Ids 9 to 54 are sent as raw ints without looking up which player field they are. Lower
         // ids go to the unit and base handlers.
-        if (fieldId >= 9 && fieldId < 55)
+        if (fieldId >= (int)ePlayerField._BEGIN && fieldId < (int)ePlayerField._END)
         {
             if (isWrite) nbuf.addInt(GetInt((ePlayerField)fieldId));
             else SetInt((ePlayerField)fieldId, nbuf.getInt());

@@ -43,7 +43,7 @@ public class UnitData : EntityData
     /// <summary>
     /// Nine slots: the two base fields plus the seven unit fields below.
     /// </summary>
-    protected override int LastField { get => 9; }
+    protected override int LastField { get => (int)eUnitField._END; }
 
     public override void SerializeField(bool isWrite, int fieldId, netbuf_s nbuf)
     {
