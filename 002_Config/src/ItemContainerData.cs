@@ -63,7 +63,7 @@ public class ItemContainerData : EntityData
         // their raw float bits.
         switch ((eItemFields)fieldId)
         {
-            case eItemFields._BEGIN:
+            case eItemFields.PLAYER_OWNER_GUID:
             case eItemFields.CONTAINER_GUID:
             case eItemFields.SLOT_INDEX:
             case eItemFields.DURABILITY:

@@ -12,8 +12,8 @@ public class ItemData : EntityData
     public ObjectGuid PlayerOwner
     {
         // The owner is stored in the first item slot, _BEGIN.
-        get => GetGuid(eItemFields._BEGIN);
-        set => SetGuid(eItemFields._BEGIN, value);
+        get => GetGuid(eItemFields.PLAYER_OWNER_GUID);
+        set => SetGuid(eItemFields.PLAYER_OWNER_GUID, value);
     }
     public ObjectGuid Contained
     {
@@ -82,7 +82,7 @@ public class ItemData : EntityData
     {
         switch ((eItemFields)fieldId)
         {
-            case eItemFields._BEGIN:
+            case eItemFields.PLAYER_OWNER_GUID:
             case eItemFields.CONTAINER_GUID:
             case eItemFields.SLOT_INDEX:
             case eItemFields.DURABILITY:

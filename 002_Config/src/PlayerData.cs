@@ -24,8 +24,8 @@ public class PlayerData : UnitData
 
     public int PlayerId
     {
-        get => GetInt(ePlayerField._BEGIN);
-        set => SetInt(ePlayerField._BEGIN, value);
+        get => GetInt(ePlayerField.PLAYER_GUID);
+        set => SetInt(ePlayerField.PLAYER_GUID, value);
     }
     // ~ Персонажные настройки
 

@@ -7,8 +7,8 @@ public class UnitData : EntityData
     public int HealthMax
     {
         // Max health is stored in the first unit slot, _BEGIN.
-        get => GetInt(eUnitField._BEGIN);
-        set => SetInt(eUnitField._BEGIN, value);
+        get => GetInt(eUnitField.HEALTH_MAX);
+        set => SetInt(eUnitField.HEALTH_MAX, value);
     }
     public int Health
     {
@@ -49,7 +49,7 @@ public class UnitData : EntityData
     {
         switch ((eUnitField)fieldId)
         {
-            case eUnitField._BEGIN:
+            case eUnitField.HEALTH_MAX:
             case eUnitField.HEALTH:
             case eUnitField.MANA_MAX:
             case eUnitField.MANA:
