@@ -36,11 +36,11 @@ public static class dbc {
         {
             Dictionary<string, T> storage = new Dictionary<string, T>();
 
-            var kek = File.ReadLines(path2File, Encoding.UTF8);
+            var lines = File.ReadLines(path2File, Encoding.UTF8);
             int count = 0;
-            foreach (string line in kek)
+            foreach (string line in lines)
             {
-                T el = (T)Activator.CreateInstance(typeof(T));
+                T el = new T();
                 // The first line is the header; it is not stored.
                 if (count > 0)
                 {
