@@ -31,6 +31,6 @@ public static class DBase {
     public static List<T> LoadArrayDB<T>(string fname) where T : DataObject
     {
         // Items in this list get no savePath, so saving one later with SaveDB(data) throws.
-        return FilesTool.LoadDB<List<T>>(fname); ;
+        return FilesTool.LoadDB<List<T>>(fname);
     }
 }

@@ -46,7 +46,6 @@ public static class FilesTool
     /// </summary>
     public static T LoadDB<T>(string fname) where T : class
     {
-        UTF8Encoding encodingWithoutBOM = new UTF8Encoding(false);
         var data_str = LoadFileRT(fname + ".json");
         // StringEnumConverter lets enums be read from their names as written in the JSON.
         return JsonConvert.DeserializeObject<T>(data_str, new JsonConverter [] {new StringEnumConverter(), new CustomObjectGUIDConverter()});

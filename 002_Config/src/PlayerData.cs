@@ -194,7 +194,7 @@ public class PlayerData : UnitData
             if (!IsAnySlotSelected) return false;
             // Relies on ObjectGuid converting to bool; the ActiveSlot value is passed straight on
             // as a slot index.
-            return GetItemByIndex(ActiveSlot) ? true : false;
+            return GetItemByIndex(ActiveSlot);
         }
     }
     [JsonIgnore]

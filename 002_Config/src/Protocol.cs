@@ -201,7 +201,7 @@ public struct ObjectGuid
 
     public override string ToString()
     {
-        return string.Format("{0}[Type:{1}, Index: {2}", _rawData, (eType)(byte)(_rawData >> 24), Index);
+        return string.Format("{0}[Type:{1}, Index: {2}", _rawData, TypeId, Index);
     }
 }
 
