@@ -192,8 +192,7 @@ public class Player : Unit {
     private void _UpdateMainHandItem() {
         if (MainHand == null) return;
         UpdateConsumeInfo();
-        var item = MainHand;
-        item.ds.UseCastTime =item.itemEntry.GetCastTime();
+        MainHand.ds.UseCastTime = MainHand.itemEntry.GetCastTime();
     }
 
     /// For normal staic instances mainHand only
