@@ -1,5 +1,5 @@
 /// <summary>
-/// Small client-side types the scripts use (see NAMES.md, "Types and lines").
+/// Small client-side types the scripts use.
 /// </summary>
 public enum eStatChange { HURT, HEAL }
 
