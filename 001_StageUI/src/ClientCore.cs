@@ -87,11 +87,11 @@ public class ClientCore : MonoBehaviour
     void RoomCore()
     {
       _localServerTick += Time.deltaTime;
-      if (_localServerTick < 0.05f)
+      if (_localServerTick < G.kFixedDeltaTime)
         return;
-      while(_localServerTick >= 0.05f)
+      while(_localServerTick >= G.kFixedDeltaTime)
       {
-        _localServerTick -= 0.05f;
+        _localServerTick -= G.kFixedDeltaTime;
       }
 
       //игровой тик сервера

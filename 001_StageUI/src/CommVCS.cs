@@ -375,12 +375,12 @@ public static class Rc {
   public static void WRITE_TIME_FRAME_TICK_16(netbuf_s nbuf, float time) {
     // Rounds up to whole 0.05 s ticks, the same length as G.kFixedDeltaTime. Example: 0.12 s gives
     // ceil(2.4) = 3, which reads back as 0.15 s. At most 65535 ticks, about 3276 s, fit.
-    nbuf.addShort((short)(ushort)Mathf.Ceil(time / 0.05f));
+    nbuf.addShort((short)(ushort)Mathf.Ceil(time / G.kFixedDeltaTime));
   }
 
   // READ_TIME_FRAME_TICK_16
   public static float READ_TIME_FRAME_TICK_16(ushort est_packed) {
-    return est_packed * 0.05f;
+    return est_packed * G.kFixedDeltaTime;
   }
 }
 
@@ -509,7 +509,7 @@ public class StageLcSystem : MonoBehaviour {
 
     // Unity ignores targetFrameRate while vSync is on.
     QualitySettings.vSyncCount = 0;
-    Application.targetFrameRate = 60;
+    Application.targetFrameRate = G.TARGET_FPS;
   }
 
   void LateUpdate() {
@@ -569,7 +569,7 @@ public class StageSystem : GModel {
     G.runInPlayMode = true;
 
     QualitySettings.vSyncCount = 0;
-    Application.targetFrameRate = 60;
+    Application.targetFrameRate = G.TARGET_FPS;
   }
 
   void OnApplicationFocus(bool focus) {
@@ -629,7 +629,7 @@ public class StageSystem : GModel {
     // If the meta request fails, fall back to a local server on LOCAL_MISSION_PORT.
     n.Request("cl_player_create", login_meta, _Meta_OnGetPlayer, () => {
       Debug.Log("DEV: Meta not runned. full local server. ");
-      G.missionAddressURL = "127.0.0.1:25050";
+      G.missionAddressURL = "127.0.0.1:" + G.LOCAL_MISSION_PORT;
       _StartSystems();
     });
   }
@@ -891,7 +891,7 @@ public static class G {
   public static MissionCompleteMsg missionResult = new MissionCompleteMsg();
 
   public static int localeNum = 0;
-  public static string missionAddressURL = "127.0.0.1:25050";
+  public static string missionAddressURL = "127.0.0.1:" + LOCAL_MISSION_PORT;
 
   public const int LOCAL_LOBBY_PORT = 25080;
   public const int LOCAL_MISSION_PORT = 25050;

@@ -48,7 +48,7 @@ public class UPlayer : UUnit {
         base.EntityAwake();
         
         if(ds.PlayerId == 70013)
-            PredictIt(1);
+            PredictIt((int)ePlayerControlledMode.ENTITY_CONTOLLED);
     }
 
     private void Awake() {
@@ -308,7 +308,7 @@ public class UPlayer : UUnit {
     private void Update() {
         // At 20 per second one step lasts about 0.05 s, matching the send interval; the cap of 2
         // lets the motion run on past the target for up to twice the last step.
-        localLerpFrac += 20f * Time.deltaTime;
+        localLerpFrac += G.kTickRate * Time.deltaTime;
         localLerpFrac = Mathf.Min(localLerpFrac, 2.0f);
         
         // Only remote players interpolate; the local one is placed by LocalController_SetVars.

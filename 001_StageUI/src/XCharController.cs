@@ -110,7 +110,7 @@ public class XCharController : GModel {
         if (_sendTimer > Time.time) {
             return;
         }
-        _sendTimer = Time.time + 0.05f;
+        _sendTimer = Time.time + G.kFixedDeltaTime;
         
         var position = transform.position;
 
