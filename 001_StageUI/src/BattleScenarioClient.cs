@@ -36,23 +36,23 @@ public class BattleScenarioClient : IRPCParser
       handleList[eOpcode.SV_PLAYER_INVITE]         = PlayerInviteHandler;
 
       // Entity and item-use packets start with a GUID and go to that entity's own handler.
-      handleList[eOpcode.ENT_UPDATE_FIELDS]         = TECHandler;
-      handleList[eOpcode.ENT_UPDATE_MOVE]           = TECHandler;
-      handleList[eOpcode.ENT_UPDATE_TRANSFORM]      = TECHandler;
+      handleList[eOpcode.ENT_UPDATE_FIELDS]         = EntityRpcHandler;
+      handleList[eOpcode.ENT_UPDATE_MOVE]           = EntityRpcHandler;
+      handleList[eOpcode.ENT_UPDATE_TRANSFORM]      = EntityRpcHandler;
 																	
-      handleList[eOpcode.ITEM_ATTACK_BEGIN]        = TECHandler;
-      handleList[eOpcode.ITEM_ATTACK_END]          = TECHandler;
-      handleList[eOpcode.ITEM_MELEE_ATTACK]           = TECHandler;
-      handleList[eOpcode.ITEM_ALTER_START]    = TECHandler;
-      handleList[eOpcode.ITEM_ALTER_END]      = TECHandler;
-      handleList[eOpcode.ITEM_CHARGE_BEGIN]     = TECHandler;
-      handleList[eOpcode.ITEM_CHARGE_END]       = TECHandler;
+      handleList[eOpcode.ITEM_ATTACK_BEGIN]        = EntityRpcHandler;
+      handleList[eOpcode.ITEM_ATTACK_END]          = EntityRpcHandler;
+      handleList[eOpcode.ITEM_MELEE_ATTACK]           = EntityRpcHandler;
+      handleList[eOpcode.ITEM_ALTER_START]    = EntityRpcHandler;
+      handleList[eOpcode.ITEM_ALTER_END]      = EntityRpcHandler;
+      handleList[eOpcode.ITEM_CHARGE_BEGIN]     = EntityRpcHandler;
+      handleList[eOpcode.ITEM_CHARGE_END]       = EntityRpcHandler;
 
       handleList[eOpcode.SMSG_ITEM_SELL_PRICE]      = SellItemPriceHandler;
 
-      handleList[eOpcode.SMSG_ITEM_DROP_BEGIN]      = TECHandler;
-      handleList[eOpcode.NEW_ITEM_SLOT]             = TECHandler;
-      handleList[eOpcode.SMSG_ITEM_INFO]            = TECHandler;
+      handleList[eOpcode.SMSG_ITEM_DROP_BEGIN]      = EntityRpcHandler;
+      handleList[eOpcode.NEW_ITEM_SLOT]             = EntityRpcHandler;
+      handleList[eOpcode.SMSG_ITEM_INFO]            = EntityRpcHandler;
       handleList[eOpcode.PATH_FIND]                 = PathFind;
 
       handleList[eOpcode.FIRST_CONNECT]       = x => { Player.InstRx.Value.RpcHandler(x); };
@@ -79,7 +79,7 @@ public class BattleScenarioClient : IRPCParser
     /// <summary>
     /// A packet for an entity that no longer exists is dropped silently.
     /// </summary>
-    void TECHandler(NetPacket data)
+    void EntityRpcHandler(NetPacket data)
     {
       var g = data.getGUID();
       var e = EntityManager.Get<CEntity>(g);
@@ -107,18 +107,18 @@ public class BattleScenarioClient : IRPCParser
     }
     void _pathFind(Vector3 src, Vector3 dst, ObjectGuid reqEntGUID)
     {
-      var p1 = PathFinder.inst.FindPath(src, dst);
+      var path = PathFinder.inst.FindPath(src, dst);
       // A single corner or a missing path sends nothing.
-      if (p1 != null && p1.corners.Length > 1)
+      if (path != null && path.corners.Length > 1)
       {
         // The corner count is written as one byte, so paths longer than 255 corners are refused.
-        if (p1.corners.Length > 255)
+        if (path.corners.Length > 255)
           throw new Exception("_pathFind> too long path");
 
         var p = new NetPacket(eOpcode.PATH_FIND);
         p.addGUID(reqEntGUID);
-        p.addByte(p1.corners.Length);
-        foreach (var t in p1.corners)
+        p.addByte(path.corners.Length);
+        foreach (var t in path.corners)
           Rc.WRITE_VEC_XZ(p, t);
 
         WorldClient.Inst.Send(p);

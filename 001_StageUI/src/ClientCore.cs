@@ -167,7 +167,7 @@ public class ClientCore : MonoBehaviour
     }
    
 
-    public static void SendPacket___(eOpcode cmd, netbuf_s nbufPacket, bool isReliable, bool sendLoop)
+    public static void SendPacket(eOpcode cmd, netbuf_s nbufPacket, bool isReliable, bool sendLoop)
     {
       // Rewinds the reader so one buffer can be sent more than once.
       if (sendLoop)

@@ -451,7 +451,7 @@ public class ServerDLL : MonoBehaviour {
   void OnApplicationPause(bool pause) {
   }
 
-  void DRA() {
+  void ReadGizmos() {
     gzbuf.Reset();
     int ln = ServerRebaseDLL.dll_get_gizmos(gzbuf.data);
     for (int i = 0; i < ln; i++) {

@@ -6,13 +6,13 @@ using UnityEngine;
 using SimpleJSON;
 
 public static class PreloadTKit {
-    private static bool __rrst_once_per_session = false;
+    private static bool _onceRunDone = false;
 
     public static void OnceRun() {
-        if (__rrst_once_per_session) {
+        if (_onceRunDone) {
             return;
         }
-        __rrst_once_per_session = true;
+        _onceRunDone = true;
 
         if (!Directory.Exists(FilesTool.BuildPath2AppCache("run"))) {
             CreateDir("run");

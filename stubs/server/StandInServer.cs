@@ -108,7 +108,7 @@ public class StandInServer
                     var item = Player?.GetItem(p.getGUID());
                     if (item == null) break;
                     var info = new NetPacket(eOpcode.SMSG_ITEM_INFO);
-                    info.addGUID(Player.Guid); // TECHandler routes by the player's guid
+                    info.addGUID(Player.Guid); // EntityRpcHandler routes by the player's guid
                     info.addGUID(item.Guid);
                     info.addByte(item.ds.EntryId);
                     info.addShort(item.ds.StackAmount);
@@ -212,7 +212,7 @@ public class StandInServer
         Delete(item);
         _thrown = item;
         var p = new NetPacket(eOpcode.SMSG_ITEM_DROP_BEGIN);
-        p.addGUID(Player.Guid); // TECHandler routes by the player's guid
+        p.addGUID(Player.Guid); // EntityRpcHandler routes by the player's guid
         p.addGUID(item.Guid);
         p.addByte(item.ds.EntryId);
         Send(p);

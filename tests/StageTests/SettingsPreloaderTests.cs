@@ -94,7 +94,7 @@ public class SettingsPreloaderTests : StageSandbox
     public void OnceRun_makes_the_cache_folders()
     {
         Directory.Delete(P("run"), true);
-        ResetStatic(typeof(PreloadTKit), "__rrst_once_per_session", false);
+        ResetStatic(typeof(PreloadTKit), "_onceRunDone", false);
         PreloadTKit.OnceRun();
         Assert.True(File.Exists(P("run/lift.log")));
         Directory.Delete(P("run"), true);

@@ -244,14 +244,14 @@ namespace Items
             return true;
         }
 
-        Vector3 __TRG;
+        Vector3 _lastShotTarget;
 
         /// <summary>
         /// Fire-and-forget visual: muzzle flash, sound, tracer flight and impact effect.
         /// </summary>
         private async UniTaskVoid _GenerateVisualShot(ObjectGuid targetGUID, Vector3 target)
         {
-            __TRG = target;
+            _lastShotTarget = target;
 
             Vector3 shotForwardDir = (target - firePoint.position).normalized;
             // Points the muzzle flash at the actual end point.
