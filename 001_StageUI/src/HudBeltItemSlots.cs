@@ -67,8 +67,8 @@ public class HudBeltItemSlots : GModel
                         }
                         else
                         {
-                            int gbi = itemPos - 2;
-                            Transform t = _slots[gbi];
+                            int plateIndex = itemPos - 2;
+                            Transform t = _slots[plateIndex];
                             t.GetComponent<Outline>().enabled = true;
 
                             // Snap down to 80% and tween back to the original scale as a selection

@@ -40,8 +40,8 @@ public class ItemDropHelper : GModel
       {
         // The container entity shares the item's index; once it starts, it takes this rotation and
         // this object is removed.
-        var entryId = new ObjectGuid(eType.ITEM_CONTAINER, _item.Guid.Index);
-        if (x.Guid == entryId)
+        var containerGuid = new ObjectGuid(eType.ITEM_CONTAINER, _item.Guid.Index);
+        if (x.Guid == containerGuid)
         {
           x.transform.rotation = transform.rotation;
           x.FieldChangedFire(eItemContainerFields.POSITION);

@@ -171,15 +171,15 @@ public class XCharCapsuleMover : MonoBehaviour {
             _runningTime = Mathf.Clamp01(_runningTime + dt);
             var targetMoveDir = Quaternion.AngleAxis(XAimFPSInput.cursorOrient, Vector3.up) * MoveInput.moveDir.normalized;
             // The target direction is tilted onto the ground plane so walking follows the slope.
-            var sbaka = Quaternion.FromToRotation(Vector3.up, gh.normal) * Quaternion.FromToRotation(Vector3.forward, targetMoveDir) * Vector3.forward;
+            var slopeMoveDir = Quaternion.FromToRotation(Vector3.up, gh.normal) * Quaternion.FromToRotation(Vector3.forward, targetMoveDir) * Vector3.forward;
 
             if (devONGROUNDED) {
-                moveDir = sbaka;
+                moveDir = slopeMoveDir;
             }
             else {
                 // In the air, steering is limited by propInAirAccelMod. Longer running builds
                 // faster turning up to the cap.
-                moveDir = Vector3.MoveTowards(moveDir, sbaka, (Mathf.Sqrt(_runningTime) * 0.8f + 0.2f) * dev_AccelRun * (devONGROUNDED ? 1 : propInAirAccelMod) * dt);
+                moveDir = Vector3.MoveTowards(moveDir, slopeMoveDir, (Mathf.Sqrt(_runningTime) * 0.8f + 0.2f) * dev_AccelRun * (devONGROUNDED ? 1 : propInAirAccelMod) * dt);
             }
         } else {
             _runningTime = Mathf.Clamp01(_runningTime - 5f * dt);

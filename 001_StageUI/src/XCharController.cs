@@ -47,7 +47,7 @@ public class XCharController : GModel {
                 _mainHandPredict.SignalReload();
             });
     }
-    private float dev_TM0;
+    private float _aimTurnUntil;
 
     public ReactiveProperty<UItemContainer> FocusedItemRx     {get; private set;}
         = new ReactiveProperty<UItemContainer>();
@@ -71,9 +71,9 @@ public class XCharController : GModel {
 
         // While use is held, and for 2 seconds after release, the body turns toward the held
         // item's aim direction instead of the move direction.
-        if (XAimFPSInput.Inst.doUseActive || dev_TM0 > Time.time) {
+        if (XAimFPSInput.Inst.doUseActive || _aimTurnUntil > Time.time) {
             if (XAimFPSInput.Inst.doUseActive) {
-                dev_TM0 = Time.time + 2;
+                _aimTurnUntil = Time.time + 2;
             }
             if (_hasItemMainHand) {
                 var dir2 = _mainHandItem.containerDir;
@@ -126,11 +126,11 @@ public class XCharController : GModel {
         headPitch  = XAimFPSInput.cursorAlt;
         
         // Header rotation 
-        var _orientAlt = ((((int)((headOrient + 360) * 100)) % 36000)) / 100.0f;
-        snd.addFloat(_orientAlt);
+        var orient = ((((int)((headOrient + 360) * 100)) % 36000)) / 100.0f;
+        snd.addFloat(orient);
         
-        var _cameraAlt = ((((int)((headPitch + 360) * 100)) % 36000)) / 100.0f;
-        snd.addFloat(_cameraAlt);
+        var cameraAlt = ((((int)((headPitch + 360) * 100)) % 36000)) / 100.0f;
+        snd.addFloat(cameraAlt);
 
         snd.addByte(0);
         WorldClient.Inst.Send(snd, false, eSendMode.SERVER);

@@ -29,12 +29,12 @@ namespace Stage
             // Null values are filtered out, so losing the player does not switch back to the start
             // camera; the 0.05 s delay lets the new player finish initialising before Follow is
             // set.
-            Player.InstRx.Where(x => x != null).Delay(TimeSpan.FromSeconds(0.05f)).Subscribe(pxhar =>
+            Player.InstRx.Where(x => x != null).Delay(TimeSpan.FromSeconds(0.05f)).Subscribe(player =>
             {
                 startCamera.gameObject.SetActive(false);
                 followSPS.gameObject.SetActive(true);
                 // Follows headCamFollow, taken from whichever player is emitted.
-                followSPS.Follow = pxhar.headCamFollow;
+                followSPS.Follow = player.headCamFollow;
             }).AddTo(this);
         }		
 

@@ -33,10 +33,10 @@ namespace StageUI
         public void ParsePage(string jdata)
         {
             gameObject.SetActive(true);
-            var _page = JSON.Parse(jdata);
+            var page = JSON.Parse(jdata);
             // Each row is a positional array: guid, name, frags, then a flag where 0 marks the
             // player as killed.
-            foreach (JSONNode rowData in _page["red"].Values)
+            foreach (JSONNode rowData in page["red"].Values)
             {
                 UpdateRow(
                     guid: rowData[0].AsInt,
@@ -46,7 +46,7 @@ namespace StageUI
                     killed: rowData[3].AsInt == 0);
             }
 
-            foreach (JSONNode rowData in _page["blu"].Values)
+            foreach (JSONNode rowData in page["blu"].Values)
             {
                 UpdateRow(
                     guid: rowData[0].AsInt,
@@ -80,19 +80,19 @@ namespace StageUI
             var index = 0;
             // GroupBy keeps the order of first appearance, so each team's rows sit together in the
             // hierarchy.
-            var lex = rows.OrderBy(x => x, new RowComparer()).GroupBy(x => x.team);
-            foreach (var k in lex)
+            var teams = rows.OrderBy(x => x, new RowComparer()).GroupBy(x => x.team);
+            foreach (var team in teams)
             {
-                foreach (var ck in k)
+                foreach (var row in team)
                 {
                     // The sibling index counts across both teams, so the first team occupies
                     // indices 0..n-1 and the second continues from n.
-                    ck.uiWidget.transform.SetSiblingIndex(index++);
-                    ck.uiWidget.VisibleCrownIco(ck.hasCrown);
-                    ck.uiWidget.VisibleDieIco(ck.killed);
+                    row.uiWidget.transform.SetSiblingIndex(index++);
+                    row.uiWidget.VisibleCrownIco(row.hasCrown);
+                    row.uiWidget.VisibleDieIco(row.killed);
                     // The owner flag selects the lighter self-player background.
-                    ck.uiWidget.SetPlayerName(ck.visName, ck.owner);
-                    ck.uiWidget.SetTeamColor(ck.team);
+                    row.uiWidget.SetPlayerName(row.visName, row.owner);
+                    row.uiWidget.SetTeamColor(row.team);
                 }
 
             }
