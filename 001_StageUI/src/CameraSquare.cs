@@ -14,7 +14,7 @@ public class CameraSquare : MonoBehaviour
     private void CorrectIt()
     {
 
-        float ratio = (float)Screen.height/(float)Screen.width;
+        float ratio = (float)Screen.height/Screen.width;
         
         if (ratio < 1)
         {

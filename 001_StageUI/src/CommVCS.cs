@@ -277,8 +277,7 @@ public static class Rc {
   public static int ToFlag<T>(T _enum) {
     // C# masks an int shift count to its low 5 bits, so enum values of 32 or more wrap. Example:
     // value 3 gives 8.
-    int val = 1 << Convert.ToInt32(_enum);
-    return val;
+    return 1 << Convert.ToInt32(_enum);
   }
   public static Boolean HasFlag(int val, int flag) {
     return (flag & val) != 0;

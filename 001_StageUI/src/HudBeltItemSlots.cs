@@ -27,7 +27,7 @@ public class HudBeltItemSlots : GModel
         for (int i = 0; i < 10; i++)
         {
             Transform slot = Instantiate(_slotPrefab, _slotPrefab.parent);
-            slot.GetChild(0).GetComponent<Text>().text = (i + 1).ToString(); ;
+            slot.GetChild(0).GetComponent<Text>().text = (i + 1).ToString();
             slot.GetChild(1).GetComponent<Text>().text = "Empty";
             _slots.Add(slot);
 

@@ -25,8 +25,7 @@ public class UItemContainer : CEntity { // ItemContainer
         ItemEntry = dbc.GetItem(EntryId);
 
         Transform item = Instantiate(Resources.Load<Transform>(ItemEntry.Prefab), transform);
-        var lt = item.transform;
-        lt.SetParent(transform, false);
+        item.SetParent(transform, false);
 
         gameObject.SetActive(true);
     }

@@ -293,7 +293,7 @@ public class UPlayer : UUnit {
 
         _nextPos      = Rc.READ_VEC3(nbuf);
         _nextOrient   = Rc.READ_ROT8(nbuf);
-        _nextAltitude = Rc.READ_ROT8((nbuf));
+        _nextAltitude = Rc.READ_ROT8(nbuf);
     }
 
     private void OnDestroy() {

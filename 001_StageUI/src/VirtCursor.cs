@@ -24,11 +24,10 @@ public class VirtCursor : MonoBehaviour
 		vcpos.y = Mathf.Clamp01(vcpos.y);
 
 		RectTransform crt = canvas.GetComponent<RectTransform>();
-		Vector2 vpos = vcpos;
 
 		rtr.anchoredPosition = new Vector2(
-			vpos.x * crt.sizeDelta.x - crt.sizeDelta.x * 0.5f,
-			vpos.y * crt.sizeDelta.y - crt.sizeDelta.y * 0.5f
+			vcpos.x * crt.sizeDelta.x - crt.sizeDelta.x * 0.5f,
+			vcpos.y * crt.sizeDelta.y - crt.sizeDelta.y * 0.5f
 		);
 	}
 }

@@ -104,8 +104,7 @@ public class XCharCapsuleMover : MonoBehaviour {
                 return;
             }
             _jumpTime -= Time.deltaTime;
-            int invert = 1;
-            _cctr.Move(Vector3.up * _propJumpPower * invert * Time.deltaTime);
+            _cctr.Move(Vector3.up * _propJumpPower * Time.deltaTime);
         }
     }
 
@@ -195,7 +194,7 @@ public class XCharCapsuleMover : MonoBehaviour {
         var vel = moveSpeed * moveDir * dt;
 
         _cctr.Move(vel);
-        _cctr.Move((float)(dev_DoGrav? 1: 0) * vslope * _ccControl._carry._yspeed.Value * dt);
+        _cctr.Move((dev_DoGrav? 1: 0) * vslope * _ccControl._carry._yspeed.Value * dt);
 
         _ccControl._carry._onGround.Value = devONGROUNDED;
         _dgMagMove = (moveSpeed * moveDir).magnitude;

@@ -73,7 +73,7 @@ public class XCharUseController : MonoBehaviour {
             if (_castProgress > 1) {
                 SignalUse(true);
             }
-            HudInteractive.Inst.SetUseStatus($"Eating", _castProgress);
+            HudInteractive.Inst.SetUseStatus("Eating", _castProgress);
         }
     }
 

@@ -155,7 +155,7 @@ namespace StageUI
             if (_unit.uds.ManaMax > 0)
             {
                 // Bar fill is clamped to 0..1; nothing updates while ManaMax is 0.
-                manaBarInfo.ChangeValue(Mathf.Clamp01(((float) _unit.uds.Mana) / ((float) _unit.uds.ManaMax)),
+                manaBarInfo.ChangeValue(Mathf.Clamp01((float)_unit.uds.Mana / _unit.uds.ManaMax),
                     $"{_unit.uds.Mana} / {_unit.uds.ManaMax}");
             }
         }
@@ -165,8 +165,8 @@ namespace StageUI
             // Without a valid max, the bar is shown empty with no text.
             if (_unit.uds.HealthMax > 0)
             {
-                float prevValue01 = Mathf.Clamp01(((float) prevHealthValue) / ((float) _unit.uds.HealthMax));
-                float curValue01 = Mathf.Clamp01(((float) _unit.uds.Health) / ((float) _unit.uds.HealthMax));
+                float prevValue01 = Mathf.Clamp01((float)prevHealthValue / _unit.uds.HealthMax);
+                float curValue01 = Mathf.Clamp01((float)_unit.uds.Health / _unit.uds.HealthMax);
                 healthBarInfo.ChangeValue(prevValue01, curValue01,
                     $"{_unit.uds.Health} / {_unit.uds.HealthMax}");
             }

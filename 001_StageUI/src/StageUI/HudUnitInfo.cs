@@ -63,11 +63,11 @@ namespace StageUI
         public void Init(UUnit unit)
         {
             _unit = unit;
-            _unit.AddFieldListener<int>((int) eUnitField.HEALTH, this, () =>
+            _unit.AddFieldListener(eUnitField.HEALTH, this, () =>
             {
                 HealthHandler(_unit.uds.Health);
             });
-            _unit.AddFieldListener<int>((int) eUnitField.MANA, this, () =>
+            _unit.AddFieldListener(eUnitField.MANA, this, () =>
             {
                 ManaHandler(_unit.uds.Mana);
             });
@@ -156,7 +156,7 @@ namespace StageUI
         {
             if (_unit.uds.ManaMax > 0)
             {
-                manaBarInfo.ChangeValue(Mathf.Clamp01(((float)_unit.uds.Mana) / ((float)_unit.uds.ManaMax)),
+                manaBarInfo.ChangeValue(Mathf.Clamp01((float)_unit.uds.Mana / _unit.uds.ManaMax),
                     _unit.uds.Mana.ToString());
             }
         }
@@ -165,8 +165,8 @@ namespace StageUI
         {
             if (_unit.uds.HealthMax > 0)
             {
-                float prevValue01 = Mathf.Clamp01(((float)prevHealthValue) / ((float)_unit.uds.HealthMax));
-                float curValue01 = Mathf.Clamp01(((float)_unit.uds.Health) / ((float)_unit.uds.HealthMax));
+                float prevValue01 = Mathf.Clamp01((float)prevHealthValue / _unit.uds.HealthMax);
+                float curValue01 = Mathf.Clamp01((float)_unit.uds.Health / _unit.uds.HealthMax);
                 healthBarInfo.ChangeValue(prevValue01, curValue01,
                     _unit.uds.Health.ToString());
             }

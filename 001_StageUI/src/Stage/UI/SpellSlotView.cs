@@ -120,7 +120,7 @@ namespace Stage.UI
             // frame.
             if ((_lockedFlag & kLockDuringActive) > 0)
             {
-                if ((G.svFixedTime > _timeToEnable))
+                if (G.svFixedTime > _timeToEnable)
                 {
                     _lockedFlag &= ~kLockDuringActive;
                     SolveLock();
